@@ -149,7 +149,7 @@ public static class RenameRunner
             return result;
         }
         // This counts every entry in scope, before Issues has removed any, so a refused entry
-        // keeps the result at PartlyRolledBack instead of RolledBack.
+        // keeps the result at PartlyUndone instead of Undone.
         var undone = batch.Moves.Count(InUndoScope);
         var snapshot = Snapshot(batch);
         var finished = batch.State;
@@ -184,7 +184,7 @@ public static class RenameRunner
         Execute(batch, jobs, fs, history, result);
         var done = jobs.Count(j => j.At == Spot.From);
         // When nothing moved back, the batch keeps its finished state so it can be undone again.
-        batch.State = done == undone ? BatchState.RolledBack : done > 0 ? BatchState.PartlyRolledBack : finished;
+        batch.State = done == undone ? BatchState.Undone : done > 0 ? BatchState.PartlyUndone : finished;
         batch.Undoing = false;
         TrySave(history, batch);
         result.Done = done;
@@ -195,8 +195,8 @@ public static class RenameRunner
     /// Settles a batch that was interrupted while <c>Running</c>. Leaving it marks it <c>Left</c> and touches
     /// no file. Otherwise every entry is first located on the disk: finishing carries each file to its new
     /// name (or to its old name where it failed before), ending <c>Done</c> or <c>DoneWithFailures</c>;
-    /// putting back carries each file to its old name, ending <c>RolledBack</c> for an interrupted undo and
-    /// <c>Undone</c> otherwise. Files that are not there, or whose place is not clear, are reported and left.
+    /// putting back carries each file to its old name, ending <c>Undone</c> for an interrupted undo and
+    /// <c>PutBack</c> otherwise. Files that are not there, or whose place is not clear, are reported and left.
     /// </summary>
     /// <param name="batch">The batch to settle; it is changed and saved.</param>
     /// <param name="choice">What to do about a run that is no longer going.</param>
@@ -298,9 +298,9 @@ public static class RenameRunner
         Execute(batch, jobs, fs, history, result);
         if (putBack)
         {
-            // Put-back ends in RolledBack or Undone even when some files were missing; their
+            // Put-back ends in Undone or PutBack even when some files were missing; their
             // reasons are kept on the entries.
-            batch.State = batch.Undoing ? BatchState.RolledBack : BatchState.Undone;
+            batch.State = batch.Undoing ? BatchState.Undone : BatchState.PutBack;
         }
         else
         {

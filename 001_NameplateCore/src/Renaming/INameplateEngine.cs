@@ -12,8 +12,8 @@ public interface INameplateEngine
     /// <summary>How many files lie in the folder's subfolders.</summary>
     int FilesInSubfolders(string folder, RenameOptions options);
 
-    /// <summary>What one step does, described as its input, its action and its result.</summary>
-    (string Input, string Does, string Result) DescribeStep(Step step);
+    /// <summary>What one step does: its title, its description and its problem, if any.</summary>
+    (string Title, string Description, string? Problem) DescribeStep(Step step);
 
     /// <summary>One row's new name, worked out on its own.</summary>
     string? NewName(IReadOnlyList<Step> steps, FileItem item, int number, RenameOptions options);
@@ -56,8 +56,8 @@ public interface INameplateEngine
     /// </summary>
     Batch? Unfinished();
 
-    /// <summary>The names an undo would find changed, with the names they would go back to.</summary>
-    IReadOnlyList<(string Now, string Back)> UndoIssues(string batchId);
+    /// <summary>The files an undo could not put back, each with the reason.</summary>
+    IReadOnlyList<(string Path, string Reason)> UndoIssues(string batchId);
 
     RunResult Undo(string batchId);
 

@@ -114,7 +114,7 @@ namespace Nameplate.Core.Steps
                 case AddTextStep a: return AddText(a, name);
                 // Words and character kinds stay off the kept extension, while removing by count
                 // or position works on the whole name, dot included.
-                case RemoveStep m when m.What != RemoveWhat.Positions:
+                case RemoveStep m when m.What != RemoveWhat.Characters:
                     return OutsideExtension(name, keepLastDot, b => m.What == RemoveWhat.Words ? RemoveWords(m.Words, b) : RemoveKinds(m, b));
                 case RemoveStep m: return Remove(m, name);
                 // A number that takes the whole name would otherwise also replace the extension,
