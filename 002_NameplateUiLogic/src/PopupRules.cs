@@ -147,7 +147,7 @@ public static class PopupRules
         // Accented only when the button is the Recommended one or the lone button; never when the
         // question throws work away.
         int defaultLink = !throwsAway && coral >= 0 && (buttons[coral].Role == PopupRole.Recommended || buttons.Count == 1) ? coral : -1;
-        string dot = throwsAway && kind is PopupKind.Question or PopupKind.None ? DotKey(PopupKind.Warning) : DotKey(kind);
+        string dot = throwsAway && kind is PopupKind.Question or PopupKind.Information ? DotKey(PopupKind.Warning) : DotKey(kind);
         return new PopupPlan(WidthFor(buttons.Count, choiceLinks), coral, cancel, defaultLink, ShowsCopy(kind), dot);
     }
 

@@ -91,17 +91,17 @@ public static class EditTexts
     /// <returns>The label, or the empty string when the row follows the rules.</returns>
     public static string Chip(Core.Renaming.RowNaming naming) => naming switch
     {
-        Core.Renaming.RowNaming.Own => OwnNameChip,
-        Core.Renaming.RowNaming.Keep => KeepNameChip,
+        Core.Renaming.RowNaming.OwnName => OwnNameChip,
+        Core.Renaming.RowNaming.KeepName => KeepNameChip,
         _ => string.Empty,
     };
 
     /// <summary>The menu's choices, in the order they are shown.</summary>
     public static IReadOnlyList<NamingChoice> Choices { get; } = new[]
     {
-        new NamingChoice(Core.Renaming.RowNaming.FollowsSteps, "Follow the rules", "The name comes from the rules on the left."),
-        new NamingChoice(Core.Renaming.RowNaming.Own, "Type its own name", "Only this file. Press F2 on the row to do the same."),
-        new NamingChoice(Core.Renaming.RowNaming.Keep, "Keep its current name", "This file is not renamed."),
+        new NamingChoice(Core.Renaming.RowNaming.FollowRules, "Follow the rules", "The name comes from the rules on the left."),
+        new NamingChoice(Core.Renaming.RowNaming.OwnName, "Type its own name", "Only this file. Press F2 on the row to do the same."),
+        new NamingChoice(Core.Renaming.RowNaming.KeepName, "Keep its current name", "This file is not renamed."),
     };
 }
 

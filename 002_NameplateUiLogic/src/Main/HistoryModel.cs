@@ -213,17 +213,17 @@ public sealed class HistoryModel
     /// <summary>How a batch's state is worded.</summary>
     /// <param name="state">The state.</param>
     /// <returns>
-    /// The wording; <c>Can undo</c> for a <see cref="BatchState.Recovered"/> batch — it is
+    /// The wording; <c>Can undo</c> for a <see cref="BatchState.DoneWithFailures"/> batch — it is
     /// still undoable, so saying <c>Did not finish</c> would be a lie about the controls.
     /// </returns>
     public static string StateText(BatchState state) => state switch
     {
-        BatchState.Applied => "Can undo",
-        BatchState.Recovered => "Can undo",
+        BatchState.Done => "Can undo",
+        BatchState.DoneWithFailures => "Can undo",
         BatchState.Undone => "Undone",
         BatchState.PartlyUndone => "Partly undone",
-        BatchState.Redone => "Put back",
-        BatchState.LeftDone => "Left as it was",
+        BatchState.PutBack => "Put back",
+        BatchState.Left => "Left as it was",
         _ => "Did not finish",
     };
 
@@ -232,7 +232,7 @@ public sealed class HistoryModel
     /// <returns>
     /// <c>true</c> when it can.
     /// </returns>
-    public static bool Undoable(BatchState state) => state is BatchState.Applied or BatchState.Recovered;
+    public static bool Undoable(BatchState state) => state is BatchState.Done or BatchState.DoneWithFailures;
 
     /// <summary>
     /// The full folder path is kept beside its short name so the row can show both.

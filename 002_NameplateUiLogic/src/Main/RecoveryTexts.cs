@@ -43,9 +43,9 @@ public static class RecoveryTexts
         var local = TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(batch.StartedUtc, DateTimeKind.Utc), zone ?? TimeZoneInfo.Local);
         var when = local.ToString("MMMM d 'at' h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
         var total = batch.Moves.Count;
-        // Only moves at the Applied stage count as renamed; any other stage counts toward the
+        // Only moves at the Done stage count as renamed; any other stage counts toward the
         // files still to do.
-        var renamed = batch.Moves.Count(m => m.Stage == MoveStage.Applied);
+        var renamed = batch.Moves.Count(m => m.Stage == MoveStage.Done);
 
         // An interrupted undo is worded after what it is doing.
         if (batch.Undoing)
@@ -76,9 +76,9 @@ public static class RecoveryTexts
     {
         if (batch is null) throw new ArgumentNullException(nameof(batch));
         var total = batch.Moves.Count;
-        // Remaining counts every move not yet Applied, which is what RenameRest still has to do.
-        var remaining = batch.Moves.Count(m => m.Stage != MoveStage.Applied);
-        // The undo and the rename lists both start with RestoreAll as the one emphasized choice,
+        // Remaining counts every move not yet Done, which is what Finish still has to do.
+        var remaining = batch.Moves.Count(m => m.Stage != MoveStage.Done);
+        // The undo and the rename lists both start with PutBack as the one recommended choice,
         // and their order is the order shown.
         return batch.Undoing
             ?
@@ -86,32 +86,32 @@ public static class RecoveryTexts
                 (new PopupChoice(
                     $"Finish the undo",
                     "Recommended. Every file gets its old name again.",
-                    Emphasized: true),                                       RecoveryChoice.RestoreAll),
+                    recommended: true),                                      RecoveryChoice.PutBack),
                 (new PopupChoice(
                     "Keep the new names",
                     "Every file gets the new name from the rename again, as if the undo never started.",
-                    Emphasized: false),                                       RecoveryChoice.Redo),
+                    recommended: false),                                      RecoveryChoice.Finish),
                 (new PopupChoice(
                     "Leave the files as they are",
                     "Some have old names and some new. The rename stays in History.",
-                    Emphasized: false),                                       RecoveryChoice.LeaveAsIs),
+                    recommended: false),                                      RecoveryChoice.Leave),
             ]
             :
             [
                 (new PopupChoice(
                     total == 1 ? $"Put the file back as it was" : $"Put all {total} back as they were",
                     "Recommended. Every file gets its old name again.",
-                    Emphasized: true),                                       RecoveryChoice.RestoreAll),
+                    recommended: true),                                      RecoveryChoice.PutBack),
                 (new PopupChoice(
                     "Finish the rename",
                     remaining == 0
                         ? "Every file already has its new name. This marks the rename as done."
                         : $"Renames the other {remaining} as planned.",
-                    Emphasized: false),                                       RecoveryChoice.RenameRest),
+                    recommended: false),                                      RecoveryChoice.Finish),
                 (new PopupChoice(
                     "Leave the files as they are",
                     "Some have new names and some old. The list is kept in History.",
-                    Emphasized: false),                                       RecoveryChoice.LeaveAsIs),
+                    recommended: false),                                      RecoveryChoice.Leave),
             ];
     }
 
@@ -128,8 +128,8 @@ public static class RecoveryTexts
         if (result is null) throw new ArgumentNullException(nameof(result));
         var message = choice switch
         {
-            RecoveryChoice.RestoreAll => $"Put {Words.Count(result.Done, "file", "files")} back as they were.",
-            RecoveryChoice.RenameRest => $"Finished the rename: {Words.Count(result.Done, "more file", "more files")} renamed.",
+            RecoveryChoice.PutBack => $"Put {Words.Count(result.Done, "file", "files")} back as they were.",
+            RecoveryChoice.Finish => $"Finished the rename: {Words.Count(result.Done, "more file", "more files")} renamed.",
             _ => "Left the files as they are. The list is in History.",
         };
 

@@ -67,9 +67,9 @@ public static class RunTexts
     public static UndoQuestion? UndoQuestion(Batch? batch, IReadOnlyList<(string, string)>? issues)
     {
         if (issues is null || issues.Count == 0) return null;
-        // The total counts every move not in the Renamed stage, but never fewer than the issues,
+        // The total counts every move that did not fail, but never fewer than the issues,
         // so later is never negative.
-        var all = batch is null ? issues.Count : Math.Max(issues.Count, batch.Moves.Count(m => m.Stage != MoveStage.Renamed));
+        var all = batch is null ? issues.Count : Math.Max(issues.Count, batch.Moves.Count(m => m.Stage != MoveStage.Failed));
         var later = all - issues.Count;
         var detail = Words.Lines(issues);
         // When every file has an issue there is nothing left to undo: the question only informs,

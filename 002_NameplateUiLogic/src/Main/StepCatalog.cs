@@ -20,10 +20,10 @@ public static class StepCatalog
         StepKind.ReplaceText => new ReplaceTextStep(string.Empty, string.Empty, false, false),
         StepKind.AddText => new AddTextStep(string.Empty, TextPlace.Start, 0),
         StepKind.Remove => new RemoveStep(RemoveFrom.Start, 1, 1, Nameplate.Core.Renaming.RemoveWhat.Characters, string.Empty,
-            Nameplate.Core.Renaming.CharacterKinds.None, string.Empty, RemoveWhere.Anywhere, false),
+            Nameplate.Core.Renaming.CharacterKinds.None, string.Empty, RemoveWhere.Everywhere, false),
         StepKind.Number => new NumberStep(1, 3, NumberPlace.End, NumberSeparator.Space, 1, 1, false, 0),
-        StepKind.ChangeCase => new ChangeCaseStep(Nameplate.Core.Renaming.CaseKind.TitleCase),
-        StepKind.UseDate => new UseDateStep(DateSource.DateTaken, DateFormat.IsoDate, DatePlace.Start),
+        StepKind.ChangeCase => new ChangeCaseStep(Nameplate.Core.Renaming.CaseKind.Title),
+        StepKind.UseDate => new UseDateStep(DateSource.Taken, DateFormat.IsoDate, DatePlace.Start),
         StepKind.ReformatDate => new ReformatDateStep(DateOrder.MonthFirst, DateStyle.IsoDate),
         StepKind.CleanUp => new CleanUpStep(true, false, true, true),
         _ => throw new ArgumentOutOfRangeException(nameof(kind)),
@@ -128,9 +128,9 @@ public static class StepCatalog
     /// <summary>Where in the name Remove takes out words or kinds of characters.</summary>
     public static IReadOnlyList<Choice<RemoveWhere>> RemoveWheres { get; } = new Choice<RemoveWhere>[]
     {
-        new(RemoveWhere.Anywhere, "Everywhere"),
-        new(RemoveWhere.AtStart, "At the start"),
-        new(RemoveWhere.AtEnd, "At the end"),
+        new(RemoveWhere.Everywhere, "Everywhere"),
+        new(RemoveWhere.Start, "At the start"),
+        new(RemoveWhere.End, "At the end"),
     };
 
     /// <summary>
@@ -148,10 +148,10 @@ public static class StepCatalog
     {
         new(DateStyle.IsoDate, "2026-07-04"),
         new(DateStyle.Compact, "20260704"),
-        new(DateStyle.DayMonthYear, "07-04-2026"),
-        new(DateStyle.MonthDayYear, "04-07-2026"),
-        new(DateStyle.MonthNameDay, "Jul 4 2026"),
-        new(DateStyle.DayMonthNameYear, "4 Jul 2026"),
+        new(DateStyle.DayMonthYear, "04-07-2026"),
+        new(DateStyle.MonthDayYear, "07-04-2026"),
+        new(DateStyle.MonthNameFirst, "Jul 4 2026"),
+        new(DateStyle.DayMonthName, "4 Jul 2026"),
     };
 
     /// <summary>Values on Add text's first card.</summary>
@@ -159,7 +159,7 @@ public static class StepCatalog
     {
         new(TextPlace.Start, "At the start"),
         new(TextPlace.End, "At the end"),
-        new(TextPlace.AtPosition, "After"),
+        new(TextPlace.AfterCharacters, "After"),
     };
 
     /// <summary>Where Remove takes out characters.</summary>
@@ -167,7 +167,7 @@ public static class StepCatalog
     {
         new(RemoveFrom.Start, "From the start"),
         new(RemoveFrom.End, "From the end"),
-        new(RemoveFrom.Positions, "A range"),
+        new(RemoveFrom.Range, "A range"),
     };
 
     /// <summary>Values on Number's place card.</summary>
@@ -180,8 +180,8 @@ public static class StepCatalog
     /// <summary>The places for a number listed under More places.</summary>
     public static IReadOnlyList<Choice<NumberPlace>> NumberMorePlaces { get; } = new Choice<NumberPlace>[]
     {
-        new(NumberPlace.AtPosition, "After"),
-        new(NumberPlace.ReplaceTheName, "As the whole name"),
+        new(NumberPlace.AfterCharacters, "After"),
+        new(NumberPlace.WholeName, "As the whole name"),
     };
 
     /// <summary>
@@ -209,9 +209,9 @@ public static class StepCatalog
     {
         new(CaseKind.Lower, "lower case"),
         new(CaseKind.Upper, "UPPER CASE"),
-        new(CaseKind.TitleCase, "Title Case"),
+        new(CaseKind.Title, "Title Case"),
         new(CaseKind.CapitalizeEveryWord, "Capitalize Every Word"),
-        new(CaseKind.SentenceCase, "Sentence case"),
+        new(CaseKind.Sentence, "Sentence case"),
     };
 
     /// <summary>
@@ -220,9 +220,9 @@ public static class StepCatalog
     /// </summary>
     public static IReadOnlyList<Choice<DateSource>> DateSources { get; } = new Choice<DateSource>[]
     {
-        new(DateSource.DateTaken, "Date taken (photos)"),
-        new(DateSource.DateModified, "Date modified"),
-        new(DateSource.DateCreated, "Date created"),
+        new(DateSource.Taken, "Date taken (photos)"),
+        new(DateSource.Modified, "Date modified"),
+        new(DateSource.Created, "Date created"),
     };
 
     /// <summary>
@@ -234,7 +234,7 @@ public static class StepCatalog
         new(DateFormat.IsoDate, "2026-07-04"),
         new(DateFormat.IsoDateTime, "2026-07-04 15-30"),
         new(DateFormat.Compact, "20260704"),
-        new(DateFormat.MonthNameDay, "Jul 4 2026"),
+        new(DateFormat.Short, "Jul 4 2026"),
     };
 
     /// <summary>
@@ -244,7 +244,7 @@ public static class StepCatalog
     {
         new(DatePlace.Start, "At the start"),
         new(DatePlace.End, "At the end"),
-        new(DatePlace.ReplaceTheName, "Replace the name"),
+        new(DatePlace.ReplaceName, "Replace the name"),
     };
 
     /// <summary>
@@ -295,7 +295,7 @@ public static class StepCatalog
         step is not null && (step.CountBy != 1 || step.Repeat != 1 || step.EachFolder);
 
     /// <summary>True for the places of a number that are listed under More places.</summary>
-    public static bool IsMorePlace(NumberPlace place) => place is NumberPlace.AtPosition or NumberPlace.ReplaceTheName;
+    public static bool IsMorePlace(NumberPlace place) => place is NumberPlace.AfterCharacters or NumberPlace.WholeName;
 
     /// <summary>The sample name written in the given case.</summary>
     public static string CaseExample(CaseKind kind) => StepEngine.ChangeCase(kind, CaseExampleName);
