@@ -23,7 +23,7 @@ public sealed class App : Application
 
 	public static void ResolveTheme()
 	{
-		Theme.SetMode(ThemePalette.Resolve(ThemeChoice.System, SystemTheme.AppsUseLightTheme()));
+		Theme.SetMode(ThemePalette.Resolve(ThemeChoice.FollowWindows, SystemTheme.AppsUseLightTheme()));
 	}
 
 	internal int Start(string[] args)

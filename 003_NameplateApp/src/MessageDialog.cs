@@ -9,6 +9,8 @@ using System.Windows.Media;
 using Nameplate.Ui.Logic;
 using MediaBrushes = System.Windows.Media.Brushes;
 
+namespace Nameplate.App.Windows;
+
 // The product's question window. It shows a 15px title and an optional 13px sentence or
 // two. Optional details sit in a read-only box. An optional input has a check line below
 // it. Each alternative gets one coral link line. A footer holds an optional Copy link and

@@ -18,7 +18,7 @@ public sealed class AboutWindow : Window
 		var product = Product.Current;
 		Title = Ui.Logic.PopupRules.Title(product.Name + ": About");
 		Icon = Icons.WindowIcon();
-		Theme.Apply(this, isPopup: true);
+		Theme.Apply(this, titleBar: true);
 		Owner = owner;
 		ShowInTaskbar = owner == null;
 		WindowStartupLocation = owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;

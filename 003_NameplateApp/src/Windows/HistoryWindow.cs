@@ -14,7 +14,7 @@ namespace Nameplate.App.Windows;
 public sealed class HistoryWindow : Window
 {
     private readonly HistoryModel _model;
-    private readonly Func<string, NoticeText> _undo;
+    private readonly Func<string, NoticeText?> _undo;
     private readonly ListBox _list = new()
     {
         BorderThickness = new Thickness(0),
@@ -32,7 +32,7 @@ public sealed class HistoryWindow : Window
     private readonly Button _clear = Theme.SmallButton("Clear history");
     private bool _filling;
 
-    public HistoryWindow(Window? owner, HistoryModel model, Func<string, NoticeText> undo)
+    public HistoryWindow(Window? owner, HistoryModel model, Func<string, NoticeText?> undo)
     {
         _model = model ?? throw new ArgumentNullException(nameof(model));
         _undo = undo ?? throw new ArgumentNullException(nameof(undo));
@@ -85,7 +85,7 @@ public sealed class HistoryWindow : Window
         var close = Theme.Button("Close");
         close.IsCancel = true;
         close.Click += (_, _) => Close();
-        _undoButton = Theme.ToolButton("Undo this rename", primary: true);
+        _undoButton = Theme.ToolButton("Undo this rename", null, primary: true);
         _undoButton.Content = new StackPanel
         {
             Orientation = Orientation.Horizontal,

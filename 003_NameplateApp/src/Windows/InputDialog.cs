@@ -40,7 +40,7 @@ public static class InputDialog
         AutomationProperties.SetName(box, title);
         // OK must stay first: the dialog's result index 0 is read as acceptance below, and the
         // Cancel button is index 1.
-        var buttons = new[] { new PopupButton(okText, destructive ? PopupRole.Destructive : PopupRole.Primary), new PopupButton("Cancel", PopupRole.Cancel) };
+        var buttons = new[] { new PopupButton(okText, destructive ? PopupRole.Destructive : PopupRole.Recommended), new PopupButton("Cancel", PopupRole.Cancel) };
         var plan = PopupRules.Plan(PopupKind.Question, buttons);
         // An owner that is not yet loaded is dropped, so the dialog opens centred on screen
         // instead of under a window that is not showing.
@@ -51,9 +51,9 @@ public static class InputDialog
             prompt,
             details: null,
             buttons: buttons,
-            links: Array.Empty<PopupChoice>(),
+            choices: Array.Empty<PopupChoice>(),
             plan: plan,
-            body: box,
+            input: box,
             check: check);
         // The text is read from the box after the dialog closes; any result other than 0, such as
         // Cancel or closing the window, returns null.

@@ -16,26 +16,26 @@ public static class Messages
     public static void Info(Window owner, string heading, string text, string? details = null)
     {
         // These single-button notices always return index 0, so their result is discarded.
-        Show(owner, PopupKind.Info, heading, text, details, new PopupButton("OK", PopupRole.Neutral));
+        Show(owner, PopupKind.Information, heading, text, details, new PopupButton("OK", PopupRole.Normal));
     }
 
     /// <summary>Checkable blocker: review the details, then OK.</summary>
     public static void Problem(Window owner, string heading, string text, string? details = null)
     {
-        Show(owner, PopupKind.Problem, heading, text, details, new PopupButton("OK", PopupRole.Neutral));
+        Show(owner, PopupKind.Warning, heading, text, details, new PopupButton("OK", PopupRole.Normal));
     }
 
     /// <summary>Operation failed entirely: details offer the exception text.</summary>
     public static void Error(Window owner, string heading, string text, string? details = null)
     {
-        Show(owner, PopupKind.Error, heading, text, details, new PopupButton("OK", PopupRole.Neutral));
+        Show(owner, PopupKind.Error, heading, text, details, new PopupButton("OK", PopupRole.Normal));
     }
 
     /// <summary>Plain yes or no.</summary>
     public static bool Ask(Window? owner, string heading, string text, string yes, string no, PopupKind kind = PopupKind.Question)
     {
         // The yes button is placed first, so index 0 means yes.
-        return Show(owner, kind, heading, text, null, new PopupButton(yes, PopupRole.Primary), new PopupButton(no, PopupRole.Cancel)) == 0;
+        return Show(owner, kind, heading, text, null, new PopupButton(yes, PopupRole.Recommended), new PopupButton(no, PopupRole.Cancel)) == 0;
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ public static class Messages
         PopupPlan plan = PopupRules.Plan(kind, buttons);
         try
         {
-            var dialog = new MessageDialog(Usable(owner), kind, heading, text, details, buttons, Array.Empty<PopupChoice>(), plan, body: null, check: null);
+            var dialog = new MessageDialog(Usable(owner), kind, heading, text, details, buttons, Array.Empty<PopupChoice>(), plan, input: null, check: null);
             return dialog.Ask();
         }
         catch (Exception ex) when (ex is InvalidOperationException or Win32Exception)
@@ -75,7 +75,7 @@ public static class Messages
         PopupPlan plan = PopupRules.Plan(kind, buttons, choices);
         try
         {
-            var dialog = new MessageDialog(Usable(owner), kind, heading, text, null, buttons, choices, plan, body: null, check: null);
+            var dialog = new MessageDialog(Usable(owner), kind, heading, text, null, buttons, choices, plan, input: null, check: null);
             dialog.Ask();
             return dialog.Link;
         }
@@ -98,7 +98,7 @@ public static class Messages
         MessageBoxImage icon = kind switch
         {
             PopupKind.Error => MessageBoxImage.Error,
-            PopupKind.Problem => MessageBoxImage.Warning,
+            PopupKind.Warning => MessageBoxImage.Warning,
             PopupKind.Question => MessageBoxImage.Question,
             _ => MessageBoxImage.Information,
         };

@@ -180,11 +180,11 @@ internal static class StepEditors
             }, before: "Start at position");
         // The start position only applies when removing from a position, so it is hidden for the
         // other places.
-        position.Visibility = Show(state.From == RemoveFrom.Position);
+        position.Visibility = Show(state.From == RemoveFrom.Range);
 
         characters.Children.Add(Segment(StepCatalog.RemovePlaces, state.From, value =>
         {
-            position.Visibility = Show(value == RemoveFrom.Position);
+            position.Visibility = Show(value == RemoveFrom.Range);
             state = state with { From = value };
             changed(state);
         }));
@@ -267,7 +267,7 @@ internal static class StepEditors
         {
             characters.Visibility = Show(what == RemoveWhat.Characters);
             words.Visibility = Show(what == RemoveWhat.Words);
-            kinds.Visibility = Show(what == RemoveWhat.CharacterKinds);
+            kinds.Visibility = Show(what == RemoveWhat.Kinds);
         }
 
         // This sets the starting layout. The Segment's initial IsChecked is set before its Checked
