@@ -327,15 +327,14 @@ public sealed class UiLogicTests : IDisposable
     }
 
     [Fact]
-    public void Paths_reach_the_running_instance_and_launches_in_a_burst_join_it()
+    public async Task Paths_reach_the_running_instance_and_launches_in_a_burst_join_it()
     {
         string pipe = "np" + Guid.NewGuid().ToString("N")[..12];
         var received = new TaskCompletionSource<IReadOnlyList<string>>();
         using (PathHandOff.Listen(pipe, paths => received.TrySetResult(paths)))
         {
             Assert.True(PathHandOff.TrySend(pipe, ["/p/a.txt", "/p/b c.txt"], TimeSpan.FromSeconds(5)));
-            Assert.True(received.Task.Wait(TimeSpan.FromSeconds(5)));
-            Assert.Equal(new[] { "/p/a.txt", "/p/b c.txt" }, received.Task.Result);
+            Assert.Equal(new[] { "/p/a.txt", "/p/b c.txt" }, await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         var start = new DateTime(2026, 7, 4, 12, 0, 0, DateTimeKind.Utc);
