@@ -115,6 +115,24 @@ public sealed class UiLogicTests : IDisposable
     }
 
     [Fact]
+    public void Matching_files_stay_together_when_numbered_or_skipped()
+    {
+        var main = Main("photo.jpg", "photo.xmp");
+        F("x.xmp");
+        main.UseSteps([new ReplaceTextStep("photo", "x")]);
+        Assert.Equal("Add a number", main.Rows()[1].FixText);
+        main.ApplyFix(1);
+        Assert.Equal(new[] { "x (2).jpg", "x (2).xmp" }, Names(main));
+
+        F("y.jpg");
+        main.UseSteps([new ReplaceTextStep("photo", "y")]);
+        main.SkipProblems();
+        main.AddStep(new CleanUpStep());
+        Assert.All(main.Rows(), r => Assert.Equal("Skipped. It keeps its name.", r.Note));
+        Assert.False(main.CanRename);
+    }
+
+    [Fact]
     public void Sorting_by_a_column_twice_reverses_it()
     {
         var main = Main("b10.txt", "a.txt", "b2.txt");
@@ -195,7 +213,7 @@ public sealed class UiLogicTests : IDisposable
     }
 
     [Fact]
-    public void A_file_that_could_not_be_renamed_can_be_tried_again()
+    public void A_file_that_could_not_be_renamed_is_not_counted_and_can_be_tried_again()
     {
         var main = Main("a.txt", "b.txt");
         main.AddStep(new AddTextStep("x "));
@@ -203,6 +221,9 @@ public sealed class UiLogicTests : IDisposable
         NoticeText notice = main.Rename();
         Assert.Equal((PopupKind.Error, "Renamed 1 of 2 files.", "1 could not be renamed. It keeps its old name."), (notice.Kind, notice.Heading, notice.Body));
         Assert.Equal(new[] { "Try it again", "Undo" }, notice.Links.Select(l => l.Label));
+        Assert.Equal("1 file", new HistoryModel(_engine).Rows.Single().Count);
+        File.Move(P("x a.txt"), P("moved.txt"));
+        Assert.Equal("This rename cannot be undone", main.AskBeforeUndo(notice.BatchId)!.Heading);
         File.Delete(P("x b.txt"));
         Assert.Equal("Renamed 1 file.", main.TryFailedAgain().Heading);
         Assert.Equal("b.txt", File.ReadAllText(P("x b.txt")));

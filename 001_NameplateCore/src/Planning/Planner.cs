@@ -43,6 +43,8 @@ public static class Planner
     /// <summary>The row's name gets the lowest free number before its extension.</summary>
     public static RenamePlan AddNumber(RenamePlan plan, int row, IFileSystem fs)
     {
+        // A file kept with a main file follows its name, so the main row is numbered.
+        if (plan.Rows[row].MainRow >= 0) row = plan.Rows[row].MainRow;
         var target = plan.Rows[row];
         var (body, extension) = NameRules.Split(target.NewName, target.Item);
         var taken = Claimed(plan.Rows, target);
@@ -76,19 +78,17 @@ public static class Planner
         foreach (var row in plan.Rows)
             if (row.Problem != ProblemKind.None)
                 row.Skipped = true;
-        foreach (var row in plan.Rows)
-            if (row.MainRow >= 0 && plan.Rows[row.MainRow].Skipped)
-                row.Skipped = true;
         return Checked(plan.Rows, fs);
     }
 
     private static RenamePlan Checked(IReadOnlyList<PlanRow> rows, IFileSystem fs)
     {
-        // A file kept with a main file follows the main row's new base name.
+        // A file kept with a main file follows the main row's new base name, and is skipped with it.
         foreach (var row in rows.Where(r => r.MainRow >= 0))
         {
             var main = rows[row.MainRow];
             row.NewName = NameRules.Split(main.NewName, main.Item).Body + row.Item.Extension;
+            row.Skipped |= main.Skipped;
         }
         var counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         foreach (var row in rows.Where(r => !r.Skipped))

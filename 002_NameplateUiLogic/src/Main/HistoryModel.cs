@@ -239,9 +239,9 @@ public sealed class HistoryModel
     /// </summary>
     private HistoryRow Row(Batch b)
     {
-        // Failed moves are left out of the count, so a batch of 10 moves with 2 failed reads as 8
-        // files.
-        var files = b.Moves.Count(m => m.Stage != MoveStage.Failed);
+        // Failed moves, and moves put back after a failure, are left out of the count, so a batch
+        // of 10 moves with 2 failed reads as 8 files.
+        var files = b.Moves.Count(m => m.Stage != MoveStage.Failed && !(m.Stage == MoveStage.Reverted && m.Error.Length > 0));
         return new HistoryRow(b.Id, WhenText(b.StartedUtc), Words.NameOf(b.Folder), b.Folder,
             Words.Count(files, "file", "files"),
             // A rename from an older version kept no record of its steps, and no sentence is
