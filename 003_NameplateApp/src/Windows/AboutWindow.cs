@@ -16,7 +16,7 @@ public sealed class AboutWindow : Window
 	public AboutWindow(Window? owner)
 	{
 		var product = Product.Current;
-		Title = Ui.Logic.PopupRules.Title(product.Name + ": About");
+		Title = Ui.Logic.PopupRules.Title("About");
 		Icon = Icons.WindowIcon();
 		Theme.Apply(this, titleBar: true);
 		Owner = owner;
@@ -77,8 +77,8 @@ public sealed class AboutWindow : Window
 		line.Children.Add(_updateLine);
 		body.Children.Add(line);
 		var links = new WrapPanel { Margin = new(0, 10, 0, 0) };
-		AddLink(links, "License", () => OpenWeb($"https://brightfold.example/{product.Slug}-license"));
-		AddLink(links, "Privacy", () => OpenWeb("https://brightfold.example/privacy"));
+		AddLink(links, "License", () => OpenWeb($"https://vendor.example/{product.Slug}-license"));
+		AddLink(links, "Privacy", () => OpenWeb("https://vendor.example/privacy"));
 		AddLink(links, "Help", () => OpenWeb(product.HelpPage));
 		AddLink(links, "brightfold.example", () => OpenWeb(product.WebPage));
 		var section = new StackPanel();

@@ -302,7 +302,9 @@ public sealed partial class MainWindow : Window
         switch (link.Kind)
         {
             case NoticeLinkKind.Undo:
-                if (Undo(this, notice.BatchId) is { } undone) Show(undone);
+                // The batch may have been undone in History since the notice showed.
+                try { if (Undo(this, notice.BatchId) is { } undone) Show(undone); }
+                catch (InvalidOperationException) { }
                 break;
             case NoticeLinkKind.ShowInHistory:
                 OpenHistory(notice.BatchId);
