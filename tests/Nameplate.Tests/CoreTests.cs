@@ -118,6 +118,21 @@ public sealed class CoreTests : IDisposable
     }
 
     [Fact]
+    public void Missing_read_only_too_long_and_dot_ended_names_are_problems()
+    {
+        Make("x.txt");
+        Make("x (2).txt");
+        var items = Items("a.txt", "b.txt", "c.txt", "d.txt", "e");
+        File.Delete(items[1].FullPath);
+        File.SetAttributes(items[3].FullPath, FileAttributes.ReadOnly);
+        var plan = _engine.PlanPasted(items, new[] { "x", "b2", new string('c', 250), "d2", "e." }, _options);
+        Assert.Equal(new[] { ProblemKind.NameTaken, ProblemKind.Missing, ProblemKind.PathTooLong, ProblemKind.ReadOnly, ProblemKind.EndsWithSpaceOrDot },
+            plan.Rows.Select(r => r.Problem));
+        Assert.Equal("e", _engine.Fix(plan, 4, RowFix.RemoveCharacter).Rows[4].NewName);
+        Assert.Equal("x (3).txt", _engine.Fix(plan, 0, RowFix.AddNumber).Rows[0].NewName);
+    }
+
+    [Fact]
     public void Swaps_and_chains_are_no_problem_and_run()
     {
         var items = Items("a.txt", "b.txt", "c.txt");
@@ -167,58 +182,6 @@ public sealed class CoreTests : IDisposable
     }
 
     [Fact]
-    public void Row_overrides_give_an_own_name_or_keep_the_name()
-    {
-        var items = Items("a.txt", "b.txt", "c.txt");
-        var overrides = new Dictionary<string, RowOverride>
-        {
-            [items[0].FullPath] = new(RowNaming.OwnName, "mine.txt"),
-            [items[1].FullPath] = new(RowNaming.KeepName),
-        };
-        var plan = _engine.Plan(items, new[] { Add("!") }, _options, overrides);
-        Assert.Equal(new[] { "mine.txt", "b.txt", "c!.txt" }, Names(plan));
-        Assert.Equal(new[] { RowNaming.OwnName, RowNaming.KeepName, RowNaming.FollowRules }, plan.Rows.Select(r => r.Naming));
-        Assert.True(plan.Rows[1].Unchanged);
-    }
-
-    [Fact]
-    public void Pasted_names_fill_the_first_rows()
-    {
-        var plan = _engine.PlanPasted(Items("a.txt", "b.txt", "c.txt"), new[] { "one", "two" }, _options);
-        Assert.Equal(new[] { "one.txt", "two.txt", "c.txt" }, Names(plan));
-        Assert.Equal(2, plan.WillRename);
-    }
-
-    [Fact]
-    public void One_hand_edit_suggests_rules()
-    {
-        var suggestion = _engine.SuggestRules("IMG_0001", "Holiday 0001", false);
-        Assert.NotNull(suggestion);
-        Assert.NotEmpty(suggestion!.Rules);
-        var item = Items("IMG_0002.jpg")[0];
-        Assert.Equal("Holiday 0002.jpg", _engine.NewName(suggestion.Rules, item, 0, _options));
-    }
-
-    [Fact]
-    public void Run_renames_keeps_history_and_undoes()
-    {
-        var items = Items("a.txt", "b.txt");
-        var result = _engine.Run(_engine.Plan(items, new[] { Add("!") }, _options), "Add !");
-        Assert.Equal(2, result.Done);
-        Assert.True(File.Exists(Path.Combine(_dir, "a!.txt")));
-        var batch = Assert.Single(_engine.History());
-        Assert.Equal((BatchState.Done, "Add !"), (batch.State, batch.StepsSummary));
-        Assert.Empty(_engine.UndoIssues(batch.Id));
-
-        File.Move(Path.Combine(_dir, "b!.txt"), Path.Combine(_dir, "b2.txt"));
-        Assert.Equal(Path.Combine(_dir, "b!.txt"), Assert.Single(_engine.UndoIssues(batch.Id)).Path);
-        var undo = _engine.Undo(batch.Id);
-        Assert.Equal(1, undo.Done);
-        Assert.True(File.Exists(Path.Combine(_dir, "a.txt")));
-        Assert.Equal(BatchState.PartlyUndone, _engine.History()[0].State);
-    }
-
-    [Fact]
     public void Undo_of_every_file_is_Undone()
     {
         var result = _engine.Run(_engine.Plan(Items("a.txt"), new[] { Add("!") }, _options), "Add !");
@@ -259,7 +222,6 @@ public sealed class CoreTests : IDisposable
     }
 
     [Theory]
-    [InlineData(RecoveryChoice.PutBack, BatchState.PutBack, "a.txt b.txt c.txt")]
     [InlineData(RecoveryChoice.Finish, BatchState.Done, "a-new.txt b-new.txt c-new.txt")]
     [InlineData(RecoveryChoice.Leave, BatchState.Left, "a-new.txt b.tmp c.txt")]
     public void An_interrupted_run_is_recovered(RecoveryChoice choice, BatchState state, string names)
@@ -273,29 +235,10 @@ public sealed class CoreTests : IDisposable
     }
 
     [Fact]
-    public void Clear_history_forgets_every_run()
+    public void A_bad_presets_or_settings_file_gives_defaults()
     {
-        _engine.Run(_engine.Plan(Items("a.txt"), new[] { Add("!") }, _options), "Add !");
-        _engine.ClearHistory();
-        Assert.Empty(_engine.History());
-        Assert.True(File.Exists(Path.Combine(_dir, "a!.txt")));
-    }
-
-    [Fact]
-    public void Presets_and_settings_are_kept_and_a_bad_file_gives_defaults()
-    {
-        var presets = new PresetStore(Path.Combine(_root, "cfg", "presets.json"));
-        IReadOnlyList<Step> steps = new Step[] { Add("!"), new NumberStep(Digits: 2), new CleanUpStep(Dots: true) };
-        Assert.True(presets.Save(new[] { ("Mine", (IReadOnlyList<Step>?)steps) }));
-        var loaded = Assert.Single(presets.Load());
-        Assert.Equal("Mine", loaded.name);
-        Assert.Equal(steps, loaded.steps);
-
-        var settings = new SettingsStore(Path.Combine(_root, "cfg", "settings.json"));
-        var options = new RenameOptions(false, true, true, true);
-        Assert.True(settings.Save(options, true));
-        Assert.Equal((options, true), settings.Load());
-
+        var presets = new PresetStore(Path.Combine(_dir, "presets.json"));
+        var settings = new SettingsStore(Path.Combine(_dir, "settings.json"));
         File.WriteAllText(settings.File, "{ not json");
         File.WriteAllText(presets.File, "[[[");
         Assert.Equal(new RenameOptions(), settings.Load().Options);

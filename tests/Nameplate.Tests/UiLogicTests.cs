@@ -207,7 +207,8 @@ public sealed class UiLogicTests : IDisposable
         Assert.True(File.Exists(P("x a.txt")) && File.Exists(P("x b.txt")) && !File.Exists(P("a.txt")));
         Assert.Equal((PopupKind.Success, "Renamed 2 files."), (notice.Kind, notice.Heading));
         Assert.Equal(new[] { NoticeLinkKind.Undo, NoticeLinkKind.ShowInHistory }, notice.Links.Select(l => l.Kind));
-        Assert.Equal(_engine.History().Single().Id, notice.BatchId);
+        Batch batch = _engine.History().Single();
+        Assert.Equal((batch.Id, BatchState.Done, "Add text"), (notice.BatchId, batch.State, batch.StepsSummary));
         Assert.Equal(main.LastBatchId, notice.BatchId);
         Assert.Equal("2 files renamed.", main.Sentence.Text);
     }
@@ -245,6 +246,7 @@ public sealed class UiLogicTests : IDisposable
         Assert.Equal(("Put 1 file back to its old name.", "1 was left as it is: it was renamed again or moved since."), (notice.Heading, notice.Body));
         Assert.True(File.Exists(P("b.txt")) && !File.Exists(P("x b.txt")));
         Assert.Equal(new[] { "x a.txt", "b.txt" }, main.Items.Select(i => i.Name));
+        Assert.Equal(BatchState.PartlyUndone, _engine.History().Single().State);
     }
 
     [Fact]
@@ -305,6 +307,29 @@ public sealed class UiLogicTests : IDisposable
         Assert.Equal((PopupKind.Success, "Put 3 files back as they were."), (result.Kind, result.Heading));
         Assert.True(File.Exists(a) && File.Exists(b) && File.Exists(c) && !File.Exists(P("x a.txt")));
         Assert.Null(_engine.Unfinished());
+        Assert.Equal(BatchState.PutBack, _engine.History().Single().State);
+    }
+
+    [Fact]
+    public void An_undo_left_running_is_worded_as_an_undo_and_finished()
+    {
+        string a = F("a.txt"), b = F("b.txt");
+        File.Move(b, P("x b.txt"));
+        new HistoryStore(Path.Combine(_root, "history")).Save(new Batch
+        {
+            Id = "20260704-153000-000-abd", StartedUtc = new DateTime(2026, 7, 4, 15, 30, 0, DateTimeKind.Utc), Folder = _dir,
+            State = BatchState.Running, Undoing = true,
+            Moves = { Move(a, P("x a.txt"), MoveStage.Reverted), Move(b, P("x b.txt"), MoveStage.Done) },
+        });
+
+        Batch batch = _engine.Unfinished()!;
+        Assert.Equal("The last undo did not finish", RecoveryTexts.HeadingFor(batch));
+        Assert.StartsWith("Nameplate was closed while undoing a rename in Photos, on July 4 at 3:30 PM.", RecoveryTexts.Text(batch, TimeZoneInfo.Utc));
+        var choice = RecoveryTexts.Choices(batch)[0];
+        Assert.Equal(("Finish the undo", RecoveryChoice.PutBack), (choice.Option.Label, choice.Choice));
+        _engine.Recover(batch.Id, choice.Choice);
+        Assert.Equal(BatchState.Undone, _engine.History().Single().State);
+        Assert.True(File.Exists(a) && File.Exists(b));
     }
 
     [Fact]
@@ -370,7 +395,6 @@ public sealed class UiLogicTests : IDisposable
     [Fact]
     public void Counts_are_worded_with_the_noun_for_what_is_listed()
     {
-        Assert.Equal(("1 file", "3 files"), (Words.Count(1, "file", "files"), Words.Count(3, "file", "files")));
         Assert.Equal(("folder", "folders"), Words.Noun([new FileItem("/p/a", true)]));
         Assert.Equal(("item", "items"), Words.Noun([new FileItem("/p/a", true), new FileItem("/p/b.txt")]));
 
@@ -397,6 +421,36 @@ public sealed class UiLogicTests : IDisposable
         UndoQuestion none = RunTexts.UndoQuestion(batch, [.. one, .. one, .. one])!;
         Assert.Equal(("This rename cannot be undone", "All 3 files were renamed again or moved since. Nothing was changed.", true),
             (none.Heading, none.Text, none.NothingToUndo));
+    }
+
+    [Fact]
+    public void Popups_are_planned_for_their_kind_and_notices_time_out()
+    {
+        PopupButton ok = new("OK"), cancel = new("Cancel", PopupRole.Cancel);
+        var plans = Enum.GetValues<PopupKind>().Select(k => PopupRules.Plan(k, [ok])).ToList();
+        Assert.Equal(new[] { "Primary", "Primary", "Good", "Warning", "Bad" }, plans.Select(p => p.DotKey));
+        Assert.Equal(new[] { false, false, false, true, true }, plans.Select(p => p.ShowsCopy));
+        Assert.All(plans, p => Assert.Equal((460, 0, 0, 0), (p.Width, p.DefaultIndex, p.CancelIndex, p.CoralIndex)));
+
+        PopupPlan throwsAway = PopupRules.Plan(PopupKind.Information, [new PopupButton("Delete", PopupRole.Destructive), cancel]);
+        Assert.Equal(("Warning", 1, 1, -1), (throwsAway.DotKey, throwsAway.DefaultIndex, throwsAway.CancelIndex, throwsAway.CoralIndex));
+        PopupPlan linked = PopupRules.Plan(PopupKind.Question, [cancel], [new PopupChoice("a"), new PopupChoice("b", recommended: true)]);
+        Assert.Equal((540, -1, 1), (linked.Width, linked.DefaultIndex, linked.DefaultLink));
+        Assert.Throws<ArgumentException>(() => PopupRules.Plan(PopupKind.Question, [ok, ok]));
+
+        Assert.Equal(new TimeSpan?[] { TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(12), null },
+            new[] { PopupRules.NoticeTimeout(PopupKind.Success, false), PopupRules.NoticeTimeout(PopupKind.Information, true), PopupRules.NoticeTimeout(PopupKind.Error, false) });
+    }
+
+    [Fact]
+    public void The_toolbar_drops_labels_then_offline_tools_and_the_rail_narrows_below_1180()
+    {
+        ToolbarPlan Fit(double width) => ToolbarFit.Choose(width, 500, 200, 100, 100, hasSearch: false);
+        Assert.Equal(new[] { (true, true), (false, true), (true, false), (false, false) },
+            new[] { 708.0, 707, 607, 407 }.Select(w => (Fit(w).ShowOffline, Fit(w).ShowLabels)));
+        BodyPlan wide = BodyFit.Choose(1180, true, 440);
+        Assert.Equal((260.0, 300.0, 360.0), (wide.Rail, wide.Detail, wide.CenterMin));
+        Assert.Equal(200, BodyFit.Choose(1179, false, 440).Rail);
     }
 
     [Fact]
