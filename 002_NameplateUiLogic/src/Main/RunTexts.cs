@@ -67,7 +67,7 @@ public static class RunTexts
     public static UndoQuestion? UndoQuestion(Batch? batch, IReadOnlyList<(string, string)>? issues)
     {
         if (issues is null || issues.Count == 0) return null;
-        // The total counts every move that did not fail or was not put back after a failure, but
+        // The total counts every move that neither failed nor was put back after a failure, but
         // never fewer than the issues, so later is never negative.
         var all = batch is null ? issues.Count : Math.Max(issues.Count, batch.Moves.Count(m => m.Stage != MoveStage.Failed && !(m.Stage == MoveStage.Reverted && m.Error.Length > 0)));
         var later = all - issues.Count;
