@@ -149,6 +149,7 @@ public sealed partial class MainWindow : Window
         _leftTools.Children.Add(Tool("Add files", IconKind.Import, AddFiles));
         _leftTools.Children.Add(Tool("Add folder", IconKind.OpenProject, AddFolder));
         _leftTools.Children.Add(Tool(StepCatalog.PastedSummary, IconKind.Entry, OpenPaste));
+        _leftTools.Children.Add(Tool("Refresh", IconKind.Refresh, _model.Refresh));
         var presets = Theme.MenuButton("Presets");
         presets.Click += (_, _) => Open(PresetsMenu(), presets);
         _leftTools.Children.Add(presets);
