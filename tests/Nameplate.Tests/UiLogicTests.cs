@@ -327,6 +327,9 @@ public sealed class UiLogicTests : IDisposable
         Assert.StartsWith("Nameplate was closed while undoing a rename in Photos, on July 4 at 3:30 PM.", RecoveryTexts.Text(batch, TimeZoneInfo.Utc));
         var choice = RecoveryTexts.Choices(batch)[0];
         Assert.Equal(("Finish the undo", RecoveryChoice.PutBack), (choice.Option.Label, choice.Choice));
+        var keep = RecoveryTexts.Choices(batch)[1];
+        Assert.Equal(("Keep the new names", "Finished the rename: 1 more file renamed."),
+            (keep.Option.Label, RecoveryTexts.Result(keep.Choice, new RunResult { Done = 1 }).Heading));
         _engine.Recover(batch.Id, choice.Choice);
         Assert.Equal(BatchState.Undone, _engine.History().Single().State);
         Assert.True(File.Exists(a) && File.Exists(b));
@@ -379,8 +382,10 @@ public sealed class UiLogicTests : IDisposable
         var received = new TaskCompletionSource<IReadOnlyList<string>>();
         using (PathHandOff.Listen(pipe, paths => received.TrySetResult(paths)))
         {
-            Assert.True(PathHandOff.TrySend(pipe, ["/p/a.txt", "/p/b c.txt"], TimeSpan.FromSeconds(5)));
-            Assert.Equal(new[] { "/p/a.txt", "/p/b c.txt" }, await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            // A frame longer than one read, with characters of three bytes that a read boundary splits.
+            string[] paths = ["/p/a.txt", "/p/b c.txt", "/p/" + new string('日', 3000)];
+            Assert.True(PathHandOff.TrySend(pipe, paths, TimeSpan.FromSeconds(5)));
+            Assert.Equal(paths, await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         var start = new DateTime(2026, 7, 4, 12, 0, 0, DateTimeKind.Utc);

@@ -80,6 +80,9 @@ public sealed class PathHandOff : IDisposable
 
                 var text = new StringBuilder();
                 var buffer = new byte[4096];
+                // One decoder for the whole frame keeps a character whose bytes span two reads whole.
+                var decoder = Encoding.UTF8.GetDecoder();
+                var chars = new char[buffer.Length];
                 // A sender that stalls mid-frame is cut off after five seconds, and a frame that never
                 // ends is cut off once it grows past its bound.
                 using var read = new CancellationTokenSource(TimeSpan.FromSeconds(5));
@@ -91,7 +94,7 @@ public sealed class PathHandOff : IDisposable
                     int n = await pipe.ReadAsync(buffer, 0, buffer.Length, both.Token).ConfigureAwait(false);
                     // If the sender closes early, whatever arrived so far is parsed as the frame.
                     if (n == 0) break;
-                    text.Append(Encoding.UTF8.GetString(buffer, 0, n));
+                    text.Append(chars, 0, decoder.GetChars(buffer, 0, n, chars, 0));
                     // The 1,000,000 bound is measured in characters, not bytes.
                     if (text.Length > 1_000_000) break;
                 }
