@@ -300,8 +300,11 @@ internal sealed class MessageDialog : Window
         button.IsKeyboardFocusedChanged += delegate { OnFocusChanged(); };
         // IsDefaulted has no changed event, so a property descriptor watches it. This lets the
         // ring follow the default button as focus moves between other controls.
-        System.ComponentModel.DependencyPropertyDescriptor.FromProperty(Button.IsDefaultedProperty, typeof(Button))?
-            .AddValueChanged(button, delegate { OnFocusChanged(); });
+        // The watch holds the button, so it is taken up when the button loads and dropped when it unloads.
+        var defaulted = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(Button.IsDefaultedProperty, typeof(Button));
+        EventHandler onDefaulted = delegate { OnFocusChanged(); };
+        button.Loaded += delegate { defaulted?.RemoveValueChanged(button, onDefaulted); defaulted?.AddValueChanged(button, onDefaulted); };
+        button.Unloaded += delegate { defaulted?.RemoveValueChanged(button, onDefaulted); };
         // The button and the ring share one Grid cell, so the ring sits on top of the button. The
         // cell's left margin spaces the control from its neighbour.
         var cell = new Grid { Margin = new Thickness(left, 0, 0, 0) };

@@ -36,7 +36,7 @@ public sealed class AboutWindow : Window
 		heading.Children.Add(stack);
 		body.Children.Add(heading);
 		// The wordmark takes the light variant only in light mode without high contrast.
-		var wordmark = BrandMark.Wordmark(22, Theme.Mode == Ui.Logic.ThemeMode.Light && !Theme.HighContrast);
+		var wordmark = BrandMark.Wordmark(22, !(Theme.Mode == Ui.Logic.ThemeMode.Light && !Theme.HighContrast));
 		wordmark.HorizontalAlignment = HorizontalAlignment.Left;
 		wordmark.Margin = new(0, 14, 0, 0);
 		wordmark.ToolTip = product.Name + " by Brightfold Studio";

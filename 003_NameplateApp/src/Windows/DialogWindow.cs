@@ -41,7 +41,7 @@ public class DialogWindow : Window
         _root.Children.Add(Theme.Header(title, description, icon is { } i ? Icons.Vector(i) : null));
         _root.Children.Add(Theme.ButtonBar(_buttons, _status));
         Content = _root;
-        PreviewKeyDown += (_, e) =>
+        KeyDown += (_, e) =>
         {
             // Escape closes the window only when no control has already handled the key, so a
             // child that uses Escape keeps it.

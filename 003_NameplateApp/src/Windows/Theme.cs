@@ -35,8 +35,8 @@ public static class Theme
         /// <summary>Shared frozen brush for the palette key. Windows supplies the colors in contrast mode.</summary>
         internal Brush Get(string key)
         {
-            // Each palette keeps its own cache, so a brush is built once per key and the same
-            // instance is handed to every caller afterwards.
+            // Each palette with values keeps its own cache, so a brush is built once per key and the
+            // same instance is handed to every caller afterwards; the system palette is read anew.
             if (_brushes.TryGetValue(key, out var cached)) return cached;
             // A null value table marks the system palette: keys map to the live Windows system
             // brushes, and any key not listed falls back to the window text color.
@@ -54,7 +54,7 @@ public static class Theme
                     _ => SystemColors.WindowTextBrush,
                 }
                 : Frozen((Color)ColorConverter.ConvertFromString(_values.TryGetValue(key, out var hex) ? hex : _values["Text"])!);
-            _brushes[key] = brush;
+            if (_values != null) _brushes[key] = brush;
             return brush;
         }
 
@@ -78,7 +78,7 @@ public static class Theme
     /// <summary>The active theme.</summary>
     public static ThemeMode Mode { get; private set; } = ThemeMode.Light;
     public static readonly FontFamily UiFont = new("Segoe UI");
-    public static readonly FontFamily MonoFont = new("Arial");
+    public static readonly FontFamily MonoFont = new("Consolas");
     public static readonly FontFamily ReportFont = new("Arial");
     public const double FontSize = 12.5;
     public const double Gap = 8;
