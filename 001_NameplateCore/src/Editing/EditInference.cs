@@ -110,7 +110,7 @@ public static class EditInference
             foreach (CaseKind kind in new[] { CaseKind.Lower, CaseKind.Upper, CaseKind.Title, CaseKind.Sentence })
             {
                 var attempt = new Step[] { new ChangeCaseStep(kind) };
-                if (Reproduces(attempt, item, to))
+                if (Reproduces(attempt, item, to + edited.Extension))
                 {
                     return new EditSuggestion(attempt, null);
                 }
@@ -133,7 +133,7 @@ public static class EditInference
             // When the left-to-right rules fail to reproduce the name, the right-to-left set is
             // tried before giving up.
             var rules = Build(from, to, edits, similar, literally);
-            if (rules != null && Reproduces(rules, item, to))
+            if (rules != null && Reproduces(rules, item, to + edited.Extension))
             {
                 return new EditSuggestion(rules, null);
             }
@@ -159,7 +159,7 @@ public static class EditInference
     }
 
     /// <summary>Runs the rules on one name the way a mass rename does. A rule the engine cannot run is not a reproduction.</summary>
-    private static bool Reproduces(IReadOnlyList<Step> rules, FileItem item, string newBase)
+    private static bool Reproduces(IReadOnlyList<Step> rules, FileItem item, string newName)
     {
         foreach (Step rule in rules)
         {
@@ -172,7 +172,7 @@ public static class EditInference
         // Success means ordinal equality with the full new name, extension included.
         return string.Equals(
             StepEngine.NewName(rules, item, 0, new NoDates(), new RenameOptions(true, false, false, false), -1),
-            newBase + item.Extension, StringComparison.Ordinal);
+            newName, StringComparison.Ordinal);
     }
 
     /// <summary>

@@ -591,14 +591,14 @@ public static class RenameRunner
         }
     }
 
-    /// <summary>The batch state and the per-row fields, put back by <see cref="Restore"/> after a failed first save.</summary>
-    private static (BatchState State, List<(string Temp, MoveStage Stage, string Error)> Rows) Snapshot(Batch batch) =>
-        (batch.State, batch.Moves.Select(m => (m.Temp, m.Stage, m.Error)).ToList());
+    /// <summary>The batch state, whether it was undoing, and the per-row fields, put back by <see cref="Restore"/> after a failed first save.</summary>
+    private static (BatchState State, bool Undoing, List<(string Temp, MoveStage Stage, string Error)> Rows) Snapshot(Batch batch) =>
+        (batch.State, batch.Undoing, batch.Moves.Select(m => (m.Temp, m.Stage, m.Error)).ToList());
 
-    private static void Restore(Batch batch, (BatchState State, List<(string Temp, MoveStage Stage, string Error)> Rows) snap)
+    private static void Restore(Batch batch, (BatchState State, bool Undoing, List<(string Temp, MoveStage Stage, string Error)> Rows) snap)
     {
         batch.State = snap.State;
-        batch.Undoing = false;
+        batch.Undoing = snap.Undoing;
         for (var i = 0; i < batch.Moves.Count; i++)
         {
             // Restore goes by position, so it expects the move list to have the same length as

@@ -58,13 +58,13 @@ public sealed class MemoryFileSystem : IFileSystem
         // Path.GetDirectoryName works in the host separator, so the path is converted there and
         // back to keep backslash keys on any platform.
         string? d = Path.GetDirectoryName(p.Replace('\\', Path.DirectorySeparatorChar))
-            ?.Replace(Path.DirectorySeparatorChar, '\\');
+            ?.Replace(Path.DirectorySeparatorChar, '\\').TrimEnd('\\');
         // Stops at the first folder already known, since its own ancestors were added with it.
         while (!string.IsNullOrEmpty(d) && !_folders.ContainsKey(d))
         {
             _folders[d] = d;
             d = Path.GetDirectoryName(d.Replace('\\', Path.DirectorySeparatorChar))
-                ?.Replace(Path.DirectorySeparatorChar, '\\');
+                ?.Replace(Path.DirectorySeparatorChar, '\\').TrimEnd('\\');
         }
     }
 
@@ -143,7 +143,7 @@ public sealed class MemoryFileSystem : IFileSystem
         else if (_folders.ContainsKey(a))
         {
             // A folder move rewrites the folder itself and every file and subfolder under it,
-            // keeping the original suffix after the new prefix.
+            // keeping the original suffix after the new prefix; read-only and hidden flags go along.
             foreach (var dict in new[] { _files, _folders })
                 foreach (string key in dict.Values
                     .Where(p => Cmp.Equals(p, a) || p.StartsWith(a + '\\', StringComparison.OrdinalIgnoreCase))
@@ -153,6 +153,8 @@ public sealed class MemoryFileSystem : IFileSystem
                     // With a="D\Old", b="D\New" and key="D\Old\x.jpg", this gives "D\New\x.jpg".
                     string moved = b + key[a.Length..];
                     dict[moved] = moved;
+                    Move(_readOnly, key, moved);
+                    Move(_hidden, key, moved);
                 }
         }
         else throw new FileNotFoundException("The file is no longer there.", from);
