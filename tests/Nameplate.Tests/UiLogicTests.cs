@@ -228,6 +228,12 @@ public sealed class UiLogicTests : IDisposable
         File.Delete(P("x b.txt"));
         Assert.Equal("Renamed 1 file.", main.TryFailedAgain().Heading);
         Assert.Equal("b.txt", File.ReadAllText(P("x b.txt")));
+
+        // In a chain, the file that fails is not also pinned on the row that renamed a file onto its old name.
+        var chain = Main("1.txt", "2.txt", "3.txt");
+        chain.AddStep(new NumberStep(StartAt: 2, Digits: 1, Where: NumberPlace.WholeName));
+        F("4.txt");
+        Assert.Equal("Renamed 2 of 3 files.", chain.Rename().Heading);
     }
 
     [Fact]

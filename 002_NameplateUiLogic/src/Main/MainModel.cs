@@ -1160,8 +1160,7 @@ public sealed class MainModel
                 rows.Add(new AfterRow(row.Item.Name, row.Item.Name, false,
                     row.Skipped ? "Skipped. It kept its name." : row.Unchanged ? "No change." : string.Empty));
             }
-            else if (failedReason.TryGetValue(row.Item.FullPath, out string? reason)
-                     || failedReason.TryGetValue(row.NewPath, out reason))
+            else if (failedReason.TryGetValue(row.Item.FullPath, out string? reason))
             {
                 rows.Add(new AfterRow(row.Item.Name, row.Item.Name, false, "Not renamed. " + reason));
                 failed.Add((row.Item, row.NewName));
