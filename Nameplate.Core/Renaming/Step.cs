@@ -56,13 +56,13 @@ public sealed record NumberStep(
     int AfterCharacters = 0) : Step;
 
 /// <summary>
-/// Change Case: the words set to a case (REFERENCE.md section 17.4, decision 57).
+/// Change Case: the words set to a case.
 /// A closed set, because Kebab, Camel, and Underscore also change the separator.
 /// </summary>
 public sealed record ChangeCaseStep(CaseKind Case = CaseKind.Title) : Step;
 
 /// <summary>
-/// Use Date: put a date, taken or modified, on the name (section 17.6, decision 59).
+/// Use Date: put a date, taken or modified, on the name.
 /// </summary>
 public sealed record UseDateStep(
     DateSource Source = DateSource.Taken,
@@ -71,8 +71,8 @@ public sealed record UseDateStep(
 ) : Step;
 
 /// <summary>
-/// Reformat Date: a date that is already in the name, rewritten (REFERENCE.md
-/// section 17.7, decision 60). One tool takes order and style together, because
+/// Reformat Date: a date that is already in the name, rewritten.
+/// One tool takes order and style together, because
 /// ambiguous dates need the order.
 /// </summary>
 public sealed record ReformatDateStep(
@@ -82,7 +82,7 @@ public sealed record ReformatDateStep(
 
 /// <summary>
 /// Clean Up: one tool for the four small repairs, so none of them wastes a list
-/// slot and a control of its own (REFERENCE.md section 17.8, decision 61).
+/// slot and a control of its own.
 /// Underscores, double spaces and trimming are <em>on</em> by default; dots are off.
 /// </summary>
 public sealed record CleanUpStep(
@@ -93,13 +93,12 @@ public sealed record CleanUpStep(
 ) : Step;
 
 /// <summary>
-/// What one row does instead of the list's recipe – section 4.4.
+/// What one row does instead of the list's recipe.
 /// </summary>
 public sealed record RowOverride(RowNaming Naming, string OwnName = "");
 
 /// <summary>
-/// One row of the preview list (REFERENCE.md section 4 and section 5's
-/// CanRename).
+/// One row of the preview list.
 /// </summary>
 public sealed class PlanRow
 {
@@ -135,7 +134,7 @@ public sealed class PlanRow
     public bool Skipped { get; set; }
 
     /// <summary>
-    /// How this row's name was given (section 4.4) —<see cref="RowNaming.FollowRules"/>
+    /// How this row's name was given —<see cref="RowNaming.FollowRules"/>
     /// unless its tags said otherwise.
     /// </summary>
     public RowNaming Naming { get; set; }
@@ -146,26 +145,26 @@ public sealed class PlanRow
         && !Skipped
         && Problem == ProblemKind.None;
 
-    /// <summary>The problem's own sentence, as section 5.1 gives it.</summary>
+    /// <summary>The problem's own sentence.</summary>
     public string ProblemText { get; set; } = string.Empty;
 
     /// <summary>
     /// The other files this row is renamed together with, by its main row's name
-    /// – section 4.5's <em>"Moves with photo.jpg"</em>.
+    /// – <em>"Moves with photo.jpg"</em>.
     /// Empty on a main row and on a file alone.
     /// </summary>
     public string KeptWith { get; set; } = string.Empty;
 
     /// <summary>
     /// This row's main row – <c>-1</c> on a main row and on a file alone,
-    /// section 4's <see cref="NP.PairGrouping.MainOf"/>.
+    /// as <see cref="NP.PairGrouping.MainOf"/> finds it.
     /// </summary>
     public int MainRow { get; set; } = -1;
 }
 
 /// <summary>
 /// What the Preview list and the Confirmation sheet show, and whether Rename
-/// can be pressed (REFERENCE.md section 5's CanRename).
+/// can be pressed.
 /// </summary>
 public sealed class RenamePlan
 {
@@ -197,7 +196,7 @@ public sealed class RenamePlan
         );
 
     /// <summary>
-    /// How many rows are left as they are (section 4.3) – counted apart from
+    /// How many rows are left as they are – counted apart from
     /// WillRename, because none of them is a Problem.
     /// </summary>
     public int UnchangedCount =>
@@ -207,14 +206,14 @@ public sealed class RenamePlan
         );
 
     /// <summary>
-    /// whether Rename can be pressed (section 5's CanRename) – at least one row
+    /// whether Rename can be pressed – at least one row
     /// to rename, and no row with a Problem left in it.
     /// </summary>
     public bool CanRename => WillRename > 0 && Problems == 0;
 }
 
 /// <summary>
-/// One move in a Rename Result's record – section 16.5's Moves table row. The
+/// One move in a Rename Result's record. The
 /// two paths are complete ones, and <see cref="Stage"/> tells how far the move got.
 /// </summary>
 public sealed class BatchMove
@@ -236,7 +235,7 @@ public sealed class BatchMove
 }
 
 /// <summary>
-/// One rename run, as it stands in History (REFERENCE.md 6.5 and 16.5).
+/// One rename run, as it stands in History.
 /// </summary>
 public sealed class Batch
 {
@@ -261,7 +260,7 @@ public sealed class Batch
 }
 
 /// <summary>
-/// What a run came to, to put in the report (REFERENCE.md 7.5).
+/// What a run came to, to put in the report.
 /// </summary>
 public sealed class RunResult
 {
@@ -276,7 +275,7 @@ public sealed class RunResult
 }
 
 /// <summary>
-/// The engine (REFERENCE.md 10.2's <c>Engine</c>) – what the app is asked.
+/// The engine – what the app is asked.
 /// Every rule lives here and nowhere else; <c>Nameplate.App</c> asks for a
 /// preview each time something changes, and presses Rename with the same plan.
 /// </summary>
@@ -304,8 +303,7 @@ public sealed class Engine : INameplateEngine
     }
 
     /// <summary>
-    /// Paths and folders into the starting list (REFERENCE.md 10.2's
-    /// <see cref="Expand"/>), against the seams rather than against disk.
+    /// Paths and folders into the starting list, against the seams rather than against disk.
     /// </summary>
     public IReadOnlyList<FileItem> Expand(
         IEnumerable<string> paths,
@@ -313,10 +311,10 @@ public sealed class Engine : INameplateEngine
         RenameOptions options
     ) => Planning.ItemList.Expand(paths, includeSubfolders, _fs, options);
 
-    /// <summary>Whether a folder has any folders in it (section 6.4 Cue 1).</summary>
+    /// <summary>Whether a folder has any folders in it.</summary>
     public bool HasSubfolders(string folder) => _fs.HasSubfolders(folder);
 
-    /// <summary>How many more files the subfolders hold (section 6.4 Cue 1's sentence).</summary>
+    /// <summary>How many more files the subfolders hold.</summary>
     public int FilesInSubfolders(string folder, RenameOptions options) =>
         _fs.FilesIn(folder, true, options.ShowHidden).Count
         - _fs.FilesIn(folder, false, options.ShowHidden).Count;
@@ -334,8 +332,7 @@ public sealed class Engine : INameplateEngine
         );
 
     /// <summary>
-    /// The name a file gets under the steps (REFERENCE.md 10.2's
-    /// <c>Engine.NewName</c>).
+    /// The name a file gets under the steps.
     /// </summary>
     public string? NewName(
         IReadOnlyList<Step> steps,
@@ -352,7 +349,7 @@ public sealed class Engine : INameplateEngine
         );
 
     /// <summary>
-    /// The change a pasted list makes (section 12.6's <c>PlanPasted</c>).
+    /// The change a pasted list makes.
     /// </summary>
     public RenamePlan PlanPasted(
         IReadOnlyList<FileItem> items,
@@ -371,7 +368,7 @@ public sealed class Engine : INameplateEngine
 
     /// <summary>
     /// The plan for the steps, where a row that has an override keeps its name
-    /// or takes its own name instead of the recipe's (section 4.4).
+    /// or takes its own name instead of the recipe's.
     /// </summary>
     public RenamePlan Plan(
         IReadOnlyList<FileItem> items,
@@ -465,14 +462,14 @@ public sealed class Engine : INameplateEngine
     }
 
     /// <summary>
-    /// The suggestion for one cell (section 9's <b>Suggest</b>) – the panel
+    /// The suggestion for one cell – the panel
     /// never calls into <c>Nameplate.Core.Editing</c> directly.
     /// </summary>
     public Editing.EditSuggestion? SuggestRules(string before, string after, bool similar) =>
         Editing.EditInference.Suggest(before, after, similar);
 
     /// <summary>
-    /// Fix – repair a Problem row (section 5.2) by adding a number or removing
+    /// Fix – repair a Problem row by adding a number or removing
     /// a character, and otherwise check the plan again.
     /// </summary>
     public RenamePlan Fix(RenamePlan plan, int row, RowFix fix) =>
@@ -484,49 +481,49 @@ public sealed class Engine : INameplateEngine
         };
 
     /// <summary>
-    /// Skip problems rows (section 5.3's first button).
+    /// Skip problems rows.
     /// </summary>
     public RenamePlan SkipProblems(RenamePlan plan) => Planning.Planner.SkipProblems(plan, _fs);
 
     /// <summary>
-    /// Rename – the two-stage, checked run behind the button (REFERENCE.md
-    /// section 7.5) – against the seams rather than against disk.
+    /// Rename – the two-stage, checked run behind the button –
+    /// against the seams rather than against disk.
     /// <paramref name="stepsSummary"/> is this run's steps, already summarised.
     /// </summary>
     public RunResult Run(RenamePlan plan, string stepsSummary) =>
         Execution.RenameRunner.Run(plan, stepsSummary, _fs, _history);
 
     /// <summary>
-    /// The batches in History (REFERENCE.md 8.1's <c>HistoryStore.All</c>).
+    /// The batches in History.
     /// </summary>
     public IReadOnlyList<Batch> History() => _history.All();
 
     /// <summary>
-    /// A batch left unfinished (16.6).
+    /// A batch left unfinished.
     /// </summary>
     public Batch? Unfinished() => _history.Unfinished();
 
     /// <summary>
-    /// The files an Undo on this batch could not put back, with the reason (section 8.1).
+    /// The files an Undo on this batch could not put back, with the reason.
     /// </summary>
     public IReadOnlyList<(string Path, string Reason)> UndoIssues(string batchId) =>
         Execution.RenameRunner.UndoIssues(Find(batchId), _fs);
 
     /// <summary>
-    /// Undo a batch (8.1's <c>Undo</c>).
+    /// Undo a batch.
     /// </summary>
     public RunResult Undo(string batchId) =>
         Execution.RenameRunner.Undo(Find(batchId), _fs, _history);
 
     /// <summary>
-    /// Continue an unfinished batch or roll it back (8.4's <c>Recovery</c> and
-    /// its two choices).
+    /// Continue an unfinished batch or roll it back, with
+    /// its two choices.
     /// </summary>
     public RunResult Recover(string batchId, RecoveryChoice choice) =>
         Execution.RenameRunner.Recover(Find(batchId), choice, _fs, _history);
 
     /// <summary>
-    /// Clear History, the files untouched (8.2's <c>Clear</c>).
+    /// Clear History, the files untouched.
     /// </summary>
     public void ClearHistory() => _history.Clear();
 
