@@ -72,7 +72,7 @@ public sealed class AppLog(string path, Func<DateTime>? utcNow = null)
         {
             // Every inner exception is logged too, each with its type, HRESULT and frames, but
             // never its message.
-            for (var e = (Exception?)ex; e is not null; e = e.InnerException)
+            for (var e = ex; e is not null; e = e.InnerException)
             {
                 builder.Append(" exception=").Append(e.GetType().FullName)
                     .Append(" hresult=").Append(e.HResult.ToString(CultureInfo.InvariantCulture));

@@ -128,11 +128,11 @@ public static class EditInference
 
         // Left to right first, then right to left; the first set of rules that reproduces
         // the name is the one offered.
-        foreach (bool literally in new[] { true, false })
+        foreach (bool leftToRight in new[] { true, false })
         {
             // When the left-to-right rules fail to reproduce the name, the right-to-left set is
             // tried before giving up.
-            var rules = Build(from, to, edits, similar, literally);
+            var rules = Build(from, to, edits, similar, leftToRight);
             if (rules != null && Reproduces(rules, item, to + edited.Extension))
             {
                 return new EditSuggestion(rules, null);

@@ -237,7 +237,7 @@ public static class RenameRunner
             var at = where[i];
             if (at is Spot.Missing or Spot.Unclear)
             {
-                var reason = at == Spot.Missing ? "The file is no longer there." : "It was not clear which file is which, so it was left as it is.";
+                var reason = at == Spot.Missing ? PlainReasons.NoLongerThere : PlainReasons.Unclear;
                 move.Error = reason;
                 // While putting back, a Done entry that cannot be found keeps Done; while
                 // finishing, an unfinished one is marked Failed.
@@ -393,7 +393,7 @@ public static class RenameRunner
     {
         var where = new Spot[batch.Moves.Count];
         var taken = new HashSet<string>(DiskFacts.Names);
-        var may = new Spot[batch.Moves.Count];
+        var expected = new Spot[batch.Moves.Count];
         var nameless = new List<int>();
         for (var i = 0; i < batch.Moves.Count; i++)
         {
@@ -417,13 +417,13 @@ public static class RenameRunner
             {
                 // A file last recorded at its temp but no longer there may be under either name,
                 // so it waits for the second pass.
-                may[i] = move.Stage == MoveStage.AtTemp ? Spot.Unclear : move.Stage == MoveStage.Done ? Spot.To : Spot.From;
+                expected[i] = move.Stage == MoveStage.AtTemp ? Spot.Unclear : move.Stage == MoveStage.Done ? Spot.To : Spot.From;
                 // A name that an earlier entry already claimed belongs to that entry, even if the
                 // file exists.
-                if (may[i] != Spot.Unclear && !taken.Contains(PathOf(move, may[i])) && DiskFacts.Exists(fs, PathOf(move, may[i])))
+                if (expected[i] != Spot.Unclear && !taken.Contains(PathOf(move, expected[i])) && DiskFacts.Exists(fs, PathOf(move, expected[i])))
                 {
-                    where[i] = may[i];
-                    taken.Add(PathOf(move, may[i]));
+                    where[i] = expected[i];
+                    taken.Add(PathOf(move, expected[i]));
                 }
                 else
                 {
@@ -570,7 +570,7 @@ public static class RenameRunner
         {
             foreach (var path in paths)
             {
-                result.Failed.Add((path, "The history could not be saved, so nothing was changed."));
+                result.Failed.Add((path, PlainReasons.HistoryNotSaved));
             }
             return false;
         }

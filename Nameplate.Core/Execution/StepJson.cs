@@ -151,7 +151,7 @@ internal static class StepJson
                 // "digits" is limited to 1 through 6. "countBy" and "repeat" must be at least 1,
                 // so a read step never counts by zero.
                 if (Whole(o, "startAt", 1, 0, int.MaxValue, out var startAt) &&
-                    Whole(o, "digits", 3, 1, 6, out var digits) &&
+                    Whole(o, "digits", 3, 1, Steps.StepEngine.MaxDigits, out var digits) &&
                     Choice(o, "where", NumberPlace.End, out NumberPlace numberWhere) &&
                     Choice(o, "separator", NumberSeparator.Space, out NumberSeparator separator) &&
                     Whole(o, "countBy", 1, 1, int.MaxValue, out var countBy) &&
@@ -336,13 +336,13 @@ internal static class StepJson
         string word = node.GetValue<string>();
         // Only declared names are accepted, compared without regard to case. A numeric string such
         // as "1" matches no name and is rejected, although Enum.TryParse would accept it.
-        foreach (string name2 in Enum.GetNames<T>())
+        foreach (string declared in Enum.GetNames<T>())
         {
-            if (string.Equals(name2, word, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(declared, word, StringComparison.OrdinalIgnoreCase))
             {
                 // Parsing the declared name itself gives the exact member; the caller's spelling
                 // is not parsed.
-                value = Enum.Parse<T>(name2);
+                value = Enum.Parse<T>(declared);
                 return true;
             }
         }

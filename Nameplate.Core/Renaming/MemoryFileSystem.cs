@@ -22,11 +22,11 @@ public sealed class MemoryFileSystem : IFileSystem
     /// Turns forward slashes into backslashes and drops trailing ones, so "a/b/" and "a\b" find the
     /// same entry.
     /// </summary>
-    private static string N(string path) => path.Replace('/', '\\').TrimEnd('\\');
+    private static string Normalize(string path) => path.Replace('/', '\\').TrimEnd('\\');
 
     public MemoryFileSystem AddFile(string path, bool readOnly = false, bool inUse = false, bool hidden = false)
     {
-        string p = N(path);
+        string p = Normalize(path);
         _files[p] = p;
         // Registers every missing ancestor folder, so a later move into a sibling finds its parent
         // present.
@@ -39,7 +39,7 @@ public sealed class MemoryFileSystem : IFileSystem
 
     public MemoryFileSystem AddFolder(string path)
     {
-        string p = N(path);
+        string p = Normalize(path);
         _folders[p] = p;
         AddParents(p);
         return this;
@@ -47,8 +47,8 @@ public sealed class MemoryFileSystem : IFileSystem
 
     public void SetInUse(string path, bool inUse)
     {
-        if (inUse) _inUse.Add(N(path));
-        else _inUse.Remove(N(path));
+        if (inUse) _inUse.Add(Normalize(path));
+        else _inUse.Remove(Normalize(path));
     }
 
     public IReadOnlyList<string> AllFiles => _files.Values.OrderBy(p => p, Cmp).ToList();
@@ -81,12 +81,12 @@ public sealed class MemoryFileSystem : IFileSystem
         return i < 0 ? p : p[(i + 1)..];
     }
 
-    public bool FileExists(string path) => _files.ContainsKey(N(path));
-    public bool DirectoryExists(string path) => _folders.ContainsKey(N(path));
+    public bool FileExists(string path) => _files.ContainsKey(Normalize(path));
+    public bool DirectoryExists(string path) => _folders.ContainsKey(Normalize(path));
 
     public IReadOnlyList<string> NamesIn(string folder)
     {
-        string f = N(folder);
+        string f = Normalize(folder);
         return _files.Values.Concat(_folders.Values)
             .Where(p => Cmp.Equals(ParentOf(p), f))
             .Select(NameOf)
@@ -96,7 +96,7 @@ public sealed class MemoryFileSystem : IFileSystem
 
     public IReadOnlyList<string> FilesIn(string folder, bool recursive, bool includeHidden)
     {
-        string f = N(folder);
+        string f = Normalize(folder);
         return _files.Values
             .Where(p => (recursive
                 ? p.StartsWith(f + '\\', StringComparison.OrdinalIgnoreCase)
@@ -108,17 +108,17 @@ public sealed class MemoryFileSystem : IFileSystem
 
     public bool HasSubfolders(string folder)
     {
-        string f = N(folder);
+        string f = Normalize(folder);
         return _folders.Values.Any(p => Cmp.Equals(ParentOf(p), f));
     }
 
-    public bool IsReadOnly(string path) => _readOnly.Contains(N(path));
-    public bool IsInUse(string path) => _inUse.Contains(N(path));
+    public bool IsReadOnly(string path) => _readOnly.Contains(Normalize(path));
+    public bool IsInUse(string path) => _inUse.Contains(Normalize(path));
 
     public void Move(string from, string to)
     {
-        string a = N(from);
-        string b = N(to);
+        string a = Normalize(from);
+        string b = Normalize(to);
         // The test hook runs first, so an injected failure wins over every other check.
         Exception? failure = FailMove?.Invoke(a, b);
         if (failure is not null) throw failure;

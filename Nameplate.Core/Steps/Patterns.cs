@@ -68,8 +68,7 @@ static class Patterns {
     }
 
     static Entry Build( string pattern, bool matchCase ) {
-        const RegexOptions Culture = RegexOptions.CultureInvariant;
-        var options = Culture | ( matchCase ? RegexOptions.None : RegexOptions.IgnoreCase );
+        var options = RegexOptions.CultureInvariant | ( matchCase ? RegexOptions.None : RegexOptions.IgnoreCase );
         try {
             return new Entry { Regex = new Regex( pattern, options, Timeout ) };
         }

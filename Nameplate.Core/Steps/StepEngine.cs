@@ -351,15 +351,15 @@ namespace Nameplate.Core.Steps
                     // Everywhere: a run of removed characters also takes a space after it, or two
                     // words that stood around it would come out with the space doubled.
                     var sb = new StringBuilder(name.Length);
-                    bool goneAt = false;
+                    bool removedSinceSpace = false;
                     foreach (char c in name)
                     {
-                        if (Goes(c)) { goneAt = true; continue; }
+                        if (Goes(c)) { removedSinceSpace = true; continue; }
                         // A space is dropped only when one is already in the output and something
                         // was removed since the last space kept, so spaces the name already had
                         // doubled stay doubled.
-                        if (c == ' ' && sb.Length > 0 && sb[sb.Length - 1] == ' ' && goneAt) continue;
-                        if (c == ' ') goneAt = false;
+                        if (c == ' ' && sb.Length > 0 && sb[sb.Length - 1] == ' ' && removedSinceSpace) continue;
+                        if (c == ' ') removedSinceSpace = false;
                         sb.Append(c);
                     }
                     string result = sb.ToString();
@@ -525,15 +525,13 @@ namespace Nameplate.Core.Steps
                 string list = parts.Count == 1 ? parts[0] : string.Join(", ", parts.GetRange(0, parts.Count - 1)) + " and " + parts[parts.Count - 1];
                 if (m.KeepOnly)
                 {
-                    string keep = m.Where switch { RemoveWhere.Start => "Remove all but " + list + " at the start", RemoveWhere.End => "Remove all but " + list + " at the end", _ => "Keep only " + list };
-                    return keep;
+                    return m.Where switch { RemoveWhere.Start => "Remove all but " + list + " at the start", RemoveWhere.End => "Remove all but " + list + " at the end", _ => "Keep only " + list };
                 }
                 string placeRemove = m.Where switch { RemoveWhere.Start => " at the start", RemoveWhere.End => " at the end", _ => " everywhere" };
                 return "Remove " + list + placeRemove;
             }
             if (m.Count <= 0) return "Nothing to remove yet";
-            string how = m.From switch { RemoveFrom.Start => m.Count == 1 ? "Remove the first character" : "Remove the first " + Characters(m.Count), RemoveFrom.End => m.Count == 1 ? "Remove the last character" : "Remove the last " + Characters(m.Count), _ => "Remove " + Characters(m.Count) + " from position " + Math.Max(1, m.Position).ToString(CultureInfo.InvariantCulture) };
-            return how;
+            return m.From switch { RemoveFrom.Start => m.Count == 1 ? "Remove the first character" : "Remove the first " + Characters(m.Count), RemoveFrom.End => m.Count == 1 ? "Remove the last character" : "Remove the last " + Characters(m.Count), _ => "Remove " + Characters(m.Count) + " from position " + Math.Max(1, m.Position).ToString(CultureInfo.InvariantCulture) };
         }
 
         private static string DescribeNumber(NumberStep n)
