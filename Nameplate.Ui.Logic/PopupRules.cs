@@ -130,25 +130,25 @@ public static class PopupRules
         if (buttons.Count > 1 && cancel < 0)
             throw new ArgumentException("A question needs a cancel answer for Esc and the X.", nameof(buttons));
 
-        int coral;
-        // When any answer is destructive, the safe answer carries the accent instead of the
+        int defaultIndex;
+        // When any answer is destructive, the safe answer is the default instead of the
         // Recommended one.
         if (throwsAway)
         {
-            coral = cancel;
+            defaultIndex = cancel;
         }
         else
         {
             int recommended = IndexOf(buttons, PopupRole.Recommended);
-            // Without a Recommended button, the accent falls to Cancel, then to the first button.
+            // Without a Recommended button, the default falls to Cancel, then to the first button.
             // It is -1 only when there are no buttons, which is a links-only popup.
-            coral = recommended >= 0 ? recommended : buttons.Count == 0 ? -1 : (cancel >= 0 ? cancel : 0);
+            defaultIndex = recommended >= 0 ? recommended : buttons.Count == 0 ? -1 : (cancel >= 0 ? cancel : 0);
         }
         // Accented only when the button is the Recommended one or the lone button; never when the
         // question throws work away.
-        int defaultLink = !throwsAway && coral >= 0 && (buttons[coral].Role == PopupRole.Recommended || buttons.Count == 1) ? coral : -1;
+        int coralIndex = !throwsAway && defaultIndex >= 0 && (buttons[defaultIndex].Role == PopupRole.Recommended || buttons.Count == 1) ? defaultIndex : -1;
         string dot = throwsAway && kind is PopupKind.Question or PopupKind.Information ? DotKey(PopupKind.Warning) : DotKey(kind);
-        return new PopupPlan(WidthFor(buttons.Count, choiceLinks), coral, cancel, defaultLink, ShowsCopy(kind), dot);
+        return new PopupPlan(WidthFor(buttons.Count, choiceLinks), defaultIndex, cancel, coralIndex, ShowsCopy(kind), dot);
     }
 
     /// <summary>How a dialog with choice links is laid out.</summary>
@@ -194,7 +194,7 @@ public static class PopupRules
     public static bool NoticeShowsCopy(PopupKind kind) => NoticeTimeout(kind, false) == null;
 
     /// <summary>Whether the palette's red is dark enough to carry white on the close button's hover.</summary>
-    public static bool CloseHoverUsesBad(System.Collections.Generic.IReadOnlyDictionary<string, string> palette) =>
+    public static bool CloseHoverUsesBad(IReadOnlyDictionary<string, string> palette) =>
         palette.TryGetValue("Bad", out var bad) && ThemePalette.Contrast(bad, "#FFFFFF") >= 4.5;
 
     /// <summary>The shorthand title: <c>Nameplate: &lt;window&gt;</c> — current window only.</summary>

@@ -201,7 +201,7 @@ public sealed partial class MainWindow
     private FrameworkElement EditCell()
     {
         var box = new TextBox { Text = _model.EditText, IsReadOnly = _model.Offer != null };
-        AutomationProperties.SetName(box, _model.Headings.now);
+        AutomationProperties.SetName(box, _model.Headings.Now);
         box.TextChanged += (_, _) => _model.UpdateEdit(box.Text);
         box.KeyDown += (_, e) =>
         {

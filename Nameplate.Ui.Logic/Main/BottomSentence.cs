@@ -13,7 +13,7 @@ public sealed class BottomSentence
     /// <param name="lead">The lead part.</param>
     /// <param name="rest">The part after it.</param>
     /// <param name="problem">The problem's text, appended after the sentence, or "".</param>
-    /// <param name="skipText">The skip's total, already in extra words, or "".</param>
+    /// <param name="skipText">The Skip link's words, or "".</param>
     internal BottomSentence(string lead, string rest, string problem = "", string skipText = "")
     {
         // Problem and SkipText default to "" rather than null, so the Text getter can read their
@@ -33,7 +33,7 @@ public sealed class BottomSentence
     /// <summary>Why it cannot be completed yet, or "" — appended after the sentence, never swapped for it.</summary>
     public string Problem { get; }
 
-    /// <summary>The skip's total, already in extra words, or "".</summary>
+    /// <summary>The Skip link's words, or "".</summary>
     public string SkipText { get; }
 
     /// <summary>The sentence, flat.</summary>

@@ -44,7 +44,7 @@ public static class Words
     }
 
     /// <summary>One item per line: the name at the end of each path, followed by its detail when there is one.</summary>
-    public static string Lines(IEnumerable<(string Profile, string Detail)> items) =>
+    public static string Lines(IEnumerable<(string Path, string Detail)> items) =>
         string.Join(Environment.NewLine, (items ?? Array.Empty<(string, string)>()).Select(i =>
-            NameOf(i.Item1) + (string.IsNullOrWhiteSpace(i.Item2) ? string.Empty : "   " + i.Item2.Trim())));
+            NameOf(i.Path) + (string.IsNullOrWhiteSpace(i.Detail) ? string.Empty : "   " + i.Detail.Trim())));
 }
