@@ -37,7 +37,7 @@ public static class ToolbarFit
     {
         // Search takes 180–340 when there is one; without it nothing is reserved.
         // Labels drop first, then the offline tools.
-        double searchMin = hasSearch ? 180 : 0, searchMax = hasSearch ? 340 : 0;
+        double searchMin = hasSearch ? LayoutMetrics.SearchMinWidth : 0, searchMax = hasSearch ? LayoutMetrics.SearchWidth : 0;
         // The search field gets whatever the other controls leave, bounded to 180–340. With a
         // width of 1000, left controls of 300, offline tools of 150 and a primary action of 120:
         // 1000 − 300 − 150 − 120 − 8 = 422, which is capped at 340.

@@ -141,7 +141,7 @@ public sealed class EditOffer
     }
 
     /// <summary>The sentence that asks about it.</summary>
-    public string Heading => "Use this change for the other files?";
+    public string Heading => EditTexts.OfferHeading;
 
     /// <summary>true while the change is offered for similar names.</summary>
     public bool Similar { get; }
@@ -190,15 +190,15 @@ public sealed class EditOffer
     public string UseForAllText { get; }
 
     /// <summary>The button that keeps the exact name.</summary>
-    public string OnlyThisText => "Only this file";
+    public string OnlyThisText => EditTexts.OnlyThisFile;
 
     /// <summary>The line under the buttons.</summary>
     public string Hint => CanUseForAll
-        ? "The changes become rules you can edit on the left."
-        : "The name you typed is kept for this file only.";
+        ? EditTexts.OfferHint
+        : EditTexts.ProblemHint;
 
     /// <summary>The two labels of the switch.</summary>
-    public (string First, string Second) SwitchLabels => ("Similar names", "Exactly as typed");
+    public (string First, string Second) SwitchLabels => (EditTexts.SimilarLabel, EditTexts.ExactLabel);
 
     /// <summary>
     /// Not shown to the person; it records whether the rules rebuild the typed name, for use inside

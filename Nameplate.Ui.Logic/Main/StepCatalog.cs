@@ -19,10 +19,10 @@ public static class StepCatalog
     {
         StepKind.ReplaceText => new ReplaceTextStep(string.Empty, string.Empty, false, false),
         StepKind.AddText => new AddTextStep(string.Empty, TextPlace.Start, 0),
-        StepKind.Remove => new RemoveStep(RemoveFrom.Start, 1, 1, Nameplate.Core.Renaming.RemoveWhat.Characters, string.Empty,
-            Nameplate.Core.Renaming.CharacterKinds.None, string.Empty, RemoveWhere.Everywhere, false),
+        StepKind.Remove => new RemoveStep(RemoveFrom.Start, 1, 1, RemoveWhat.Characters, string.Empty,
+            CharacterKinds.None, string.Empty, RemoveWhere.Everywhere, false),
         StepKind.Number => new NumberStep(1, 3, NumberPlace.End, NumberSeparator.Space, 1, 1, false, 0),
-        StepKind.ChangeCase => new ChangeCaseStep(Nameplate.Core.Renaming.CaseKind.Title),
+        StepKind.ChangeCase => new ChangeCaseStep(CaseKind.Title),
         StepKind.UseDate => new UseDateStep(DateSource.Taken, DateFormat.IsoDate, DatePlace.Start),
         StepKind.ReformatDate => new ReformatDateStep(DateOrder.MonthFirst, DateStyle.IsoDate),
         StepKind.CleanUp => new CleanUpStep(true, false, true, true),
@@ -118,11 +118,11 @@ public static class StepCatalog
     /// <summary>Values on Remove's second card, used when Kinds was chosen.</summary>
     public static IReadOnlyList<Choice<CharacterKinds>> CharacterKindChoices { get; } = new Choice<CharacterKinds>[]
     {
-        new(global::Nameplate.Core.Renaming.CharacterKinds.Letters, "Letters (a to z)"),
-        new(global::Nameplate.Core.Renaming.CharacterKinds.Digits, "Digits (0 to 9)"),
-        new(global::Nameplate.Core.Renaming.CharacterKinds.Symbols, "Symbols ( ! # $ % & _ - + = . , )"),
-        new(global::Nameplate.Core.Renaming.CharacterKinds.Brackets, "Brackets ( ( ) [ ] { } )"),
-        new(global::Nameplate.Core.Renaming.CharacterKinds.These, "These characters:"),
+        new(CharacterKinds.Letters, "Letters (a to z)"),
+        new(CharacterKinds.Digits, "Digits (0 to 9)"),
+        new(CharacterKinds.Symbols, "Symbols ( ! # $ % & _ - + = . , )"),
+        new(CharacterKinds.Brackets, "Brackets ( ( ) [ ] { } )"),
+        new(CharacterKinds.These, "These characters:"),
     };
 
     /// <summary>Where in the name Remove takes out words or kinds of characters.</summary>
@@ -197,7 +197,7 @@ public static class StepCatalog
     };
 
     /// <summary>1 to 6, with how 1 comes out at that width beside each digit count.</summary>
-    public static IReadOnlyList<Choice<int>> Digits { get; } = Enumerable.Range(1, 6)
+    public static IReadOnlyList<Choice<int>> Digits { get; } = Enumerable.Range(1, StepEngine.MaxDigits)
         .Select(d => new Choice<int>(d, d.ToString(CultureInfo.InvariantCulture) + " (" +
             1.ToString(CultureInfo.InvariantCulture).PadLeft(d, '0') + ")")).ToArray();
 
