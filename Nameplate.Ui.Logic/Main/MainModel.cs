@@ -23,7 +23,7 @@ public sealed class RowView
     /// <param name="problem">Why it cannot be renamed, or <c>null</c>.</param>
     internal RowView(int index, string oldName, string newName,
         IReadOnlyList<NamePart> parts, bool dimmed, string note, string? problem,
-        Core.Renaming.RowFix fix, Core.Renaming.RowNaming naming = Core.Renaming.RowNaming.FollowRules,
+        RowFix fix, RowNaming naming = RowNaming.FollowRules,
         bool canChooseNaming = false, bool editing = false)
     {
         // Naming defaults to following the rules, and a row cannot choose its naming unless told
@@ -63,7 +63,7 @@ public sealed class RowView
     public string? Problem { get; }
 
     /// <summary>The fix offered for the row.</summary>
-    public Core.Renaming.RowFix Fix { get; }
+    public RowFix Fix { get; }
 
     /// <summary>The fix, in words. <c>null</c> when none is offered.</summary>
     public string? FixText => MainModel.FixText(Fix);
@@ -223,7 +223,7 @@ public sealed class MainModel
     /// </summary>
     private readonly HashSet<string> _skipped = new(StringComparer.OrdinalIgnoreCase);
     private List<string>? _pasted;
-    private RenamePlan _plan = new(System.Array.Empty<PlanRow>());
+    private RenamePlan _plan = new(Array.Empty<PlanRow>());
     private RenameOptions _options;
     private AfterRun? _after;
     /// <summary>
@@ -301,7 +301,7 @@ public sealed class MainModel
     {
         // When folders are renamed, there is no question to ask.
         if (_options.RenameFolders) return null;
-        var folders = (paths ?? System.Array.Empty<string>())
+        var folders = (paths ?? Array.Empty<string>())
             .Where(p => !string.IsNullOrWhiteSpace(p) && _engine.HasSubfolders(p)).ToList();
         if (folders.Count == 0) return null;
 
@@ -323,7 +323,7 @@ public sealed class MainModel
     /// </summary>
     public int Add(IEnumerable<string> paths, bool includeSubfolders)
     {
-        var given = (paths ?? System.Array.Empty<string>()).Where(p => !string.IsNullOrWhiteSpace(p)).ToList();
+        var given = (paths ?? Array.Empty<string>()).Where(p => !string.IsNullOrWhiteSpace(p)).ToList();
         if (given.Count == 0) return 0;
 
         // Files already listed are skipped before the engine's expansion is added, and so are
@@ -475,13 +475,13 @@ public sealed class MainModel
     {
         _justAdded.Clear();
         _steps.Clear();
-        _steps.AddRange(steps ?? System.Array.Empty<Step>());
+        _steps.AddRange(steps ?? Array.Empty<Step>());
         _pasted = null;
         OpenStep = -1;
         Replan(ModelChange.Structure);
     }
 
-    public void ClearSteps() => UseSteps(System.Array.Empty<Step>());
+    public void ClearSteps() => UseSteps(Array.Empty<Step>());
 
     /// <summary>How one rule reads, its detail, and whether it is finished.</summary>
     public StepView Describe(int index)
@@ -509,23 +509,23 @@ public sealed class MainModel
     {
         get
         {
-            if (PasteMode) return "Paste new names";
+            if (PasteMode) return StepCatalog.PastedSummary;
             // The Own names part is added only when a row typed by hand actually renames the file.
             if (!_plan.Rows.Any(r => r.Naming == RowNaming.OwnName && r.WillRename)) return StepCatalog.Summary(_steps);
-            return _steps.Count > 0 ? StepCatalog.Summary(_steps) + ", Own names" : "Own names";
+            return _steps.Count > 0 ? StepCatalog.Summary(_steps) + ", " + EditTexts.OwnNamesSummary : EditTexts.OwnNamesSummary;
         }
     }
 
     /// <summary>True when paste mode is on, which leaves the rule list out of the way.</summary>
     public bool PasteMode => _pasted != null;
 
-    public IReadOnlyList<string> PastedNames => _pasted ?? (IReadOnlyList<string>)System.Array.Empty<string>();
+    public IReadOnlyList<string> PastedNames => _pasted ?? (IReadOnlyList<string>)Array.Empty<string>();
 
     public void UsePastedNames(IEnumerable<string> names)
     {
         // Blank lines are dropped and the rest are trimmed, so the count of names can differ from
         // the pasted line count.
-        _pasted = (names ?? System.Array.Empty<string>()).Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()).ToList();
+        _pasted = (names ?? Array.Empty<string>()).Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()).ToList();
         OpenStep = -1;
         Replan(ModelChange.Structure);
     }
@@ -706,7 +706,7 @@ public sealed class MainModel
         string text = _editText.Trim();
         if (text.Length == 0)
         {
-            _editProblem = "Type a name, or press Esc to cancel.";
+            _editProblem = EditTexts.EmptyName;
             Changed?.Invoke(this, ModelChange.Edit);
             return false;
         }
@@ -741,10 +741,9 @@ public sealed class MainModel
         // These values are copied before Replan, because Replan calls EndEdit and clears the edit
         // fields.
         string? edited = _editPath;
-        EditOffer chosen = offer;
         string typed = _editText;
         _justAdded.Clear();
-        foreach (Step rule in chosen.Rules)
+        foreach (Step rule in offer.Rules)
         {
             _steps.Add(rule);
             _justAdded.Add(rule);
@@ -753,7 +752,7 @@ public sealed class MainModel
 
         // When the new rules already give the typed name, an override is not needed, and any
         // earlier one is removed.
-        if (chosen.ReproducesTyped)
+        if (offer.ReproducesTyped)
         {
             // The rules end up giving this file the typed name on their own.
             _overrides.Remove(edited);
@@ -851,13 +850,13 @@ public sealed class MainModel
         string current = row >= 0 ? before.Rows[row].NewName : _editBefore;
         EditSuggestion suggestion;
         try { suggestion = _engine.SuggestRules(current, typed, _similar); }
-        catch (Exception ex) when (ex is not OutOfMemoryException) { suggestion = new EditSuggestion(System.Array.Empty<Step>(), "This change cannot be made into a rule for the other files."); }
+        catch (Exception ex) when (ex is not OutOfMemoryException) { suggestion = new EditSuggestion(Array.Empty<Step>(), EditTexts.NoRuleFits); }
 
         // With no rules to suggest, the offer carries the problem text and cannot be used for all
         // files.
         if (suggestion.Problem != null || suggestion.Rules.Count == 0)
-            return new EditOffer(_similar, System.Array.Empty<Step>(), System.Array.Empty<string>(), string.Empty, string.Empty, string.Empty, string.Empty,
-                string.IsNullOrWhiteSpace(suggestion.Problem) ? "This change cannot be made into a rule for the other files." : suggestion.Problem!, string.Empty, false);
+            return new EditOffer(_similar, Array.Empty<Step>(), Array.Empty<string>(), string.Empty, string.Empty, string.Empty, string.Empty,
+                string.IsNullOrWhiteSpace(suggestion.Problem) ? EditTexts.NoRuleFits : suggestion.Problem!, string.Empty, false);
 
         var rules = suggestion.Rules.ToList();
         var after = _steps.Concat(rules).ToList();
@@ -925,7 +924,7 @@ public sealed class MainModel
     /// holds; afterwards the original column reads Before, so renamed against
     /// not-renamed is plain.
     /// </summary>
-    public (string before, string now) Headings =>
+    public (string Before, string Now) Headings =>
         ShowingResult ? ("Before", "Name now") : ("Current name", "New name");
 
     // ------------------------------------------------------------------ files
@@ -947,7 +946,7 @@ public sealed class MainModel
         if (_after != null)
         {
             return _after.Rows
-                .Select((r, i) => new RowView(i, r.Before, r.Now, System.Array.Empty<NamePart>(), !r.Renamed, r.Note,
+                .Select((r, i) => new RowView(i, r.Before, r.Now, Array.Empty<NamePart>(), !r.Renamed, r.Note,
                     string.Empty, RowFix.None, RowNaming.FollowRules, false, false))
                 .ToList();
         }
@@ -963,7 +962,7 @@ public sealed class MainModel
             bool kept = row.Naming == RowNaming.KeepName && row.MainRow < 0;
             string note = row.Skipped ? "Skipped. It keeps its name."
                 : kept ? string.Empty
-                : NoDateFound(row, dateOrders) ? "No date found."
+                : NoDateFound(row, dateOrders) ? StepCatalog.NoDateNote
                 : row.Unchanged ? "No change."
                 : row.KeptWith;
             IReadOnlyList<NamePart> parts = row.Unchanged || row.Skipped
@@ -1007,7 +1006,7 @@ public sealed class MainModel
             (string noun, string plural) = Words.Noun(_items);
             if (_after != null) return _after.Sentence;
             if (_items.Count == 0) return new BottomSentence(string.Empty, "Add files or folders to start.", "", "");
-            if (IsEditing) return new BottomSentence(string.Empty, "Editing a name. Press Esc to cancel.", "", "");
+            if (IsEditing) return new BottomSentence(string.Empty, EditTexts.EditingSentence, "", "");
 
             int count = _plan.Rows.Count;
             // If nothing will name the files, only the count is shown, with a hint to add a rule.
@@ -1124,7 +1123,7 @@ public sealed class MainModel
                 if (move.To.Length > 0 && move.From.Length > 0) back[move.To] = move.From;
             // Files the undo failed on or skipped keep their current paths, matched on either end
             // of the move.
-            var undone = new HashSet<string>(result.Failed.Concat(result.Skipped).Select(f => f.Item1), StringComparer.OrdinalIgnoreCase);
+            var undone = new HashSet<string>(result.Failed.Concat(result.Skipped).Select(f => f.From), StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < _items.Count; i++)
             {
                 // Only listed files whose move was undone are pointed back at their former path.
@@ -1221,7 +1220,7 @@ public sealed class MainModel
             foreach (string key in _overrides.Keys.Where(k => !listed.Contains(k)).ToList()) _overrides.Remove(key);
         }
         // An empty list gets an empty plan without calling the engine.
-        if (_items.Count == 0) _plan = new RenamePlan(System.Array.Empty<PlanRow>());
+        if (_items.Count == 0) _plan = new RenamePlan(Array.Empty<PlanRow>());
         else if (_pasted != null) _plan = _engine.PlanPasted(_items, _pasted, _options);
         else _plan = _engine.Plan(_items, _steps, _options, _overrides);
 

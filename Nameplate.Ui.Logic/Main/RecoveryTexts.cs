@@ -84,7 +84,7 @@ public static class RecoveryTexts
             ?
             [
                 (new PopupChoice(
-                    $"Finish the undo",
+                    "Finish the undo",
                     "Recommended. Every file gets its old name again.",
                     recommended: true),                                      RecoveryChoice.PutBack),
                 (new PopupChoice(
@@ -99,7 +99,7 @@ public static class RecoveryTexts
             :
             [
                 (new PopupChoice(
-                    total == 1 ? $"Put the file back as it was" : $"Put all {total} back as they were",
+                    total == 1 ? "Put the file back as it was" : $"Put all {total} back as they were",
                     "Recommended. Every file gets its old name again.",
                     recommended: true),                                      RecoveryChoice.PutBack),
                 (new PopupChoice(

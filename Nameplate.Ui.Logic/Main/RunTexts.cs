@@ -33,7 +33,7 @@ public static class RunTexts
         // than what happened even if attempted is passed low, e.g. attempted 2, done 3, failed 2
         // gives "of 5 files".
         var heading = done == 0 ? $"No {many} were renamed." : $"Renamed {done} of {Words.Count(Math.Max(attempted, done + failed), one, many)}.";
-        var detail = failed == 1 ? $"1 could not be renamed. It keeps its old name." : $"{failed} could not be renamed. They keep their old names.";
+        var detail = failed == 1 ? "1 could not be renamed. It keeps its old name." : $"{failed} could not be renamed. They keep their old names.";
         var links = new List<NoticeLink> { new(NoticeLinkKind.TryAgain, failed == 1 ? "Try it again" : $"Try those {failed} again") };
         // Undo is offered only when something was renamed; with done at zero the only link is to
         // try again.
