@@ -101,11 +101,11 @@ public sealed class App : Application
 		if (batch == null) return null;
 		Log.Info("recovery.asked", ("moves", batch.Moves.Count));
 		var choices = RecoveryTexts.Choices(batch);
-		var index = Messages.Choose(null, PopupKind.Warning, RecoveryTexts.HeadingFor(batch), RecoveryTexts.Text(batch), "Close", choices.Select(c => c.Item1).ToArray());
+		var index = Messages.Choose(null, PopupKind.Warning, RecoveryTexts.HeadingFor(batch), RecoveryTexts.Text(batch), "Close", choices.Select(c => c.Option).ToArray());
 		// A negative index or one past the choices means the prompt was closed, so nothing is
 		// recovered.
 		if (index < 0 || index >= choices.Count) return null;
-		var choice = choices[index].Item2;
+		var choice = choices[index].Choice;
 		var result = engine.Recover(batch.Id, choice);
 		Log.Info("recovery.answered", ("choice", (int)choice), ("done", result.Done), ("failed", result.Failed.Count));
 		return RecoveryTexts.Result(choice, result);

@@ -55,22 +55,22 @@ namespace Nameplate.App.Windows
                 {
                     // Split into at most five fields so the path data in the last one is kept
                     // whole.
-                    var f = part.Split('|', 5);
-                    var fill = f[0].Length > 0 ? Theme.Frozen((Color)ColorConverter.ConvertFromString(f[0])) : null;
+                    var fields = part.Split('|', 5);
+                    var fill = fields[0].Length > 0 ? Theme.Frozen((Color)ColorConverter.ConvertFromString(fields[0])) : null;
                     Pen? pen = null;
-                    if (f[1].Length > 0)
+                    if (fields[1].Length > 0)
                     {
                         // Only the first letter of the caps-and-join field is read for caps and
                         // only the second for the join; anything but r gives flat ends or a mitred
                         // join.
-                        var caps = f[3][0] == 'r' ? PenLineCap.Round : PenLineCap.Flat;
-                        pen = new Pen(Theme.Frozen((Color)ColorConverter.ConvertFromString(f[1])),
-                            double.Parse(f[2], CultureInfo.InvariantCulture))
+                        var caps = fields[3][0] == 'r' ? PenLineCap.Round : PenLineCap.Flat;
+                        pen = new Pen(Theme.Frozen((Color)ColorConverter.ConvertFromString(fields[1])),
+                            double.Parse(fields[2], CultureInfo.InvariantCulture))
                         { StartLineCap = caps, EndLineCap = caps,
-                          LineJoin = f[3][1] == 'r' ? PenLineJoin.Round : PenLineJoin.Miter, MiterLimit = 4 };
+                          LineJoin = fields[3][1] == 'r' ? PenLineJoin.Round : PenLineJoin.Miter, MiterLimit = 4 };
                         pen.Freeze();
                     }
-                    dc.DrawGeometry(fill, pen, Geometry.Parse(f[4]));
+                    dc.DrawGeometry(fill, pen, Geometry.Parse(fields[4]));
                 }
             }
 
