@@ -10,7 +10,7 @@ public sealed class AboutWindow : Window
 {
 	public const string FreeText = "Free for home and work. No account, no ads, and nothing is sent anywhere except when you click Check for updates.";
 	readonly TextBlock _updateLine = new() { VerticalAlignment = VerticalAlignment.Center, TextWrapping = TextWrapping.Wrap, Margin = new(10, 0, 0, 0) };
-	readonly Button _download = Theme.SmallButton("Download");
+	readonly Button _download = Theme.SmallButton(UpdateCheck.DownloadText);
 	string _downloadUrl = string.Empty;
 
 	public AboutWindow(Window? owner)
@@ -43,7 +43,7 @@ public sealed class AboutWindow : Window
 		body.Children.Add(wordmark);
 		var row = new WrapPanel { Margin = new(0, 14, 0, 0) };
 		row.Children.Add(new Border { Background = Theme.Tint, CornerRadius = new(999), Padding = new(10, 3, 10, 3), VerticalAlignment = VerticalAlignment.Center, Child = new TextBlock { Text = "Version " + product.VersionText, FontFamily = Theme.MonoFont, Foreground = Theme.Accent } });
-		var check = Theme.SmallButton("Check for updates");
+		var check = Theme.SmallButton(UpdateCheck.ButtonText);
 		check.Margin = new(10, 0, 0, 0);
 		check.Click += async (_, _) =>
 		{

@@ -36,7 +36,7 @@ public sealed class HistoryWindow : Window
     {
         _model = model ?? throw new ArgumentNullException(nameof(model));
         _undo = undo ?? throw new ArgumentNullException(nameof(undo));
-        Title = PopupRules.Title("History");
+        Title = PopupRules.Title(HistoryModel.Heading);
         Icon = Icons.WindowIcon();
         Theme.Apply(this, true);
         Owner = owner;
@@ -56,8 +56,8 @@ public sealed class HistoryWindow : Window
         DockPanel.SetDock(_clear, Dock.Right);
         heading.Children.Add(_clear);
         var intro = new StackPanel();
-        intro.Children.Add(new TextBlock { Text = "History", FontSize = 20, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text });
-        intro.Children.Add(Theme.Hint("Every rename on this computer, newest first."));
+        intro.Children.Add(new TextBlock { Text = HistoryModel.Heading, FontSize = 20, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text });
+        intro.Children.Add(Theme.Hint(HistoryModel.Description));
         heading.Children.Add(intro);
         DockPanel.SetDock(heading, Dock.Top);
 
@@ -85,14 +85,14 @@ public sealed class HistoryWindow : Window
         var close = Theme.Button("Close");
         close.IsCancel = true;
         close.Click += (_, _) => Close();
-        _undoButton = Theme.ToolButton("Undo this rename", null, primary: true);
+        _undoButton = Theme.ToolButton(HistoryModel.UndoText, null, primary: true);
         _undoButton.Content = new StackPanel
         {
             Orientation = Orientation.Horizontal,
             Children =
             {
                 new Border { Margin = new Thickness(-4, 0, 8, 0), Child = Theme.Glyph("M4,3 L1.8,5.2 L4,7.4 M2,5.2 L7.5,5.2 A2.5,2.5 0 0 1 7.5,10.2 L5,10.2", Theme.OnCoral, 12) },
-                new TextBlock { Text = "Undo this rename", VerticalAlignment = VerticalAlignment.Center },
+                new TextBlock { Text = HistoryModel.UndoText, VerticalAlignment = VerticalAlignment.Center },
             },
         };
         _undoButton.Margin = new Thickness(8, 0, 0, 0);
@@ -235,9 +235,9 @@ public sealed class HistoryWindow : Window
 
     private void Clear()
     {
-        var (title, body, affirm, details) = _model.ClearQuestion;
+        var (title, body, affirm, keep) = _model.ClearQuestion;
         // Nothing is cleared unless the user confirms the destructive question.
-        if (!Messages.AskDestructive(this, title, body, affirm, details)) return;
+        if (!Messages.AskDestructive(this, title, body, affirm, keep)) return;
         _model.Clear();
         Fill();
     }

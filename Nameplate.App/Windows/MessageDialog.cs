@@ -223,7 +223,7 @@ internal sealed class MessageDialog : Window
             // A per-iteration copy of k, so each button reports its own index.
             var index = k;
             var b = Theme.Button(buttons[k].Label, k == plan.CoralIndex);
-            b.MinWidth = 80;
+            b.MinWidth = PopupRules.ButtonMinWidth;
             b.MinHeight = 32;
             b.Height = 32;
             b.FontSize = 13;

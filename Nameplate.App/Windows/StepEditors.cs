@@ -54,17 +54,17 @@ internal static class StepEditors
         }));
 
         var options = new StackPanel();
-        options.Children.Add(Check("Match upper and lower case exactly", state.MatchCase, value =>
+        options.Children.Add(Check(StepCatalog.MatchCaseLabel, state.MatchCase, value =>
         {
             state = state with { MatchCase = value };
             changed(state);
         }));
-        options.Children.Add(Check("Find with a pattern (regular expression)", state.UsePattern, value =>
+        options.Children.Add(Check(StepCatalog.PatternLabel, state.UsePattern, value =>
         {
             state = state with { UsePattern = value };
             changed(state);
         }));
-        options.Children.Add(Theme.Hint("Every match in the name is replaced."));
+        options.Children.Add(Theme.Hint(StepCatalog.ReplaceHint));
 
         // The options start open when either one is already on, so a step with a non-default
         // setting never hides it.
@@ -202,7 +202,7 @@ internal static class StepEditors
             state = state with { Words = value };
             changed(state);
         }));
-        words.Children.Add(Theme.Hint("Separate words with commas. Every match is removed, in any case, with the space next to it."));
+        words.Children.Add(Theme.Hint(StepCatalog.WordsHint));
 
         var kinds = new StackPanel { Margin = new Thickness(0, 6, 0, 0) };
 
@@ -240,7 +240,7 @@ internal static class StepEditors
             changed(state);
         }));
         var keep = new StackPanel();
-        keep.Children.Add(Check("Keep only these and remove everything else", state.KeepOnly, value =>
+        keep.Children.Add(Check(StepCatalog.KeepOnlyLabel, state.KeepOnly, value =>
         {
             state = state with { KeepOnly = value };
             changed(state);
@@ -394,9 +394,8 @@ internal static class StepEditors
 
         var segment = "seg-" + System.Guid.NewGuid().ToString("N");
         var choices = new List<RadioButton>();
-        foreach (var entry in StepCatalog.NumberPlaces)
+        foreach (var choice in StepCatalog.NumberPlaces)
         {
-            var choice = entry;
             var button = new RadioButton
             {
                 Content = choice.Label,
@@ -417,7 +416,7 @@ internal static class StepEditors
 
         var moreButton = new RadioButton
         {
-            Content = "More places",
+            Content = StepCatalog.MorePlacesLabel,
             GroupName = segment,
             IsChecked = StepCatalog.IsMorePlace(state.Where),
         };
@@ -457,19 +456,19 @@ internal static class StepEditors
             changed(state);
         }, before: "Repeat each number"));
 
-        moreOptions.Children.Add(Check("Start again in each folder", state.EachFolder, value =>
+        moreOptions.Children.Add(Check(StepCatalog.EachFolderLabel, state.EachFolder, value =>
         {
             state = state with { EachFolder = value };
             changed(state);
         }));
-        moreOptions.Children.Add(Theme.Hint("More places: after a number of characters, or as the whole name."));
+        moreOptions.Children.Add(Theme.Hint(StepCatalog.MorePlacesHint));
 
         // The fold starts open when StepCatalog.HasMore reports settings in it, so they are not
         // hidden.
         Fold(panel, "More", moreOptions, StepCatalog.HasMore(state));
 
         // Numbering needs an order, and that is the list's own order, which the grid makes it easy to change.
-        panel.Children.Add(Theme.Hint("Files are numbered in the order of the list. Click a column heading to change the order."));
+        panel.Children.Add(Theme.Hint(StepCatalog.NumberHint));
 
         return panel;
     }
@@ -482,9 +481,8 @@ internal static class StepEditors
         // panel in the same window.
         var group = "case-" + System.Guid.NewGuid().ToString("N");
 
-        foreach (var entry in StepCatalog.Cases)
+        foreach (var choice in StepCatalog.Cases)
         {
-            var choice = entry;
             var label = new StackPanel { Orientation = Orientation.Horizontal };
             label.Children.Add(new TextBlock { Text = choice.Label });
             label.Children.Add(new TextBlock
@@ -526,7 +524,7 @@ internal static class StepEditors
         var panel = new StackPanel();
 
         // It does not need to be told which bit of the name holds the date.
-        var hint = Theme.Hint("Finds dates like 2026-07-04, 07-04-2026, 07/04/26, 20260704, 4 Jul 2026 and Jul 4 2026 in each name.");
+        var hint = Theme.Hint(StepCatalog.ReformatHint);
         hint.Margin = new Thickness(0, 6, 0, 0);
         panel.Children.Add(hint);
 
@@ -572,7 +570,7 @@ internal static class StepEditors
             state = state with { Where = value };
             changed(state);
         }));
-        panel.Children.Add(Theme.Hint("Files without a date taken use the date modified."));
+        panel.Children.Add(Theme.Hint(StepCatalog.DateHint));
 
         return panel;
     }
@@ -673,9 +671,8 @@ internal static class StepEditors
         // Grouped so that two of them in the same window do not untick each other.
         var group = "seg-" + System.Guid.NewGuid().ToString("N");
         var buttons = new List<RadioButton>();
-        foreach (var entry in choices)
+        foreach (var choice in choices)
         {
-            var choice = entry;
             var button = new RadioButton
             {
                 Content = choice.Label,
