@@ -11,7 +11,7 @@ namespace Nameplate.App.Windows
     {
         private readonly TextBlock _saveProblem = new TextBlock
         {
-            Text = "The change applies now but could not be saved for next time.",
+            Text = SettingsModel.SaveFailedText,
             Foreground = Theme.Warning, TextWrapping = TextWrapping.Wrap,
             Visibility = Visibility.Collapsed, Margin = new Thickness(0, 12, 0, 0)
         };
@@ -21,7 +21,7 @@ namespace Nameplate.App.Windows
             if (model is null) throw new ArgumentNullException(nameof(model));
             if (engine is null) throw new ArgumentNullException(nameof(engine));
 
-            Title = PopupRules.Title("Settings");
+            Title = PopupRules.Title(SettingsModel.Heading);
             Icon = Icons.WindowIcon();
             Theme.Apply(this, true);
             Owner = owner;
@@ -37,9 +37,9 @@ namespace Nameplate.App.Windows
             var panel = new StackPanel { Margin = new Thickness(24, 4, 24, 22) };
             panel.Children.Add(new TextBlock
             {
-                Text = "Settings", FontSize = 20, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text
+                Text = SettingsModel.Heading, FontSize = 20, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text
             });
-            panel.Children.Add(Theme.Hint("Changes apply right away."));
+            panel.Children.Add(Theme.Hint(SettingsModel.Description));
 
             foreach (var row in SettingsModel.Rows)
             {
@@ -71,12 +71,12 @@ namespace Nameplate.App.Windows
             open.Click += (_, _) => { Close(); openHistory?.Invoke(); };
             DockPanel.SetDock(open, Dock.Right);
             history.Children.Add(open);
-            var text2 = new StackPanel();
-            text2.Children.Add(new TextBlock { Text = "History", FontSize = 14, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text });
+            var historyText = new StackPanel();
+            historyText.Children.Add(new TextBlock { Text = "History", FontSize = 14, FontWeight = FontWeights.SemiBold, Foreground = Theme.Text });
             // The history line shows the count read when the window opens; it is not refreshed
             // while the window stays open.
-            text2.Children.Add(Theme.Hint(SettingsModel.HistoryLine(engine.History().Count)));
-            history.Children.Add(text2);
+            historyText.Children.Add(Theme.Hint(SettingsModel.HistoryLine(engine.History().Count)));
+            history.Children.Add(historyText);
             panel.Children.Add(new Border { BorderBrush = Theme.Divider, BorderThickness = new Thickness(0, 1, 0, 0), Margin = new Thickness(0, 18, 0, 0), Child = history });
             panel.Children.Add(_saveProblem);
 
@@ -93,8 +93,8 @@ namespace Nameplate.App.Windows
             _saveProblem.Visibility = model.LastSaveWorked ? Visibility.Collapsed : Visibility.Visible;
             // The key and both flags are logged as numbers, with 1 for on or saved and 0 for off
             // or not.
-            App.Log.Info("settings.changed", ("key", (long)key), ("on", (long)(value ? 1 : 0)),
-                ("saved", (long)(model.LastSaveWorked ? 1 : 0)));
+            App.Log.Info("settings.changed", ("key", (long)key), ("on", value ? 1 : 0),
+                ("saved", model.LastSaveWorked ? 1 : 0));
         }
     }
 }

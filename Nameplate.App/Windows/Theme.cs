@@ -79,8 +79,8 @@ public static class Theme
     public static ThemeMode Mode { get; private set; } = ThemeMode.Light;
     public static readonly FontFamily UiFont = new("Segoe UI");
     public static readonly FontFamily MonoFont = new("Consolas");
-    public static readonly FontFamily ReportFont = new("Arial");
-    public const double FontSize = 12.5;
+    public static readonly FontFamily ReportFont = new(LayoutMetrics.ReportFont);
+    public const double FontSize = LayoutMetrics.FontSize;
     public const double Gap = 8;
 
     /// <summary>Whether Windows high contrast mode is on, in favor of system colors.</summary>
@@ -94,37 +94,37 @@ public static class Theme
         _palette = mode == ThemeMode.Dark ? Palette.Dark : Palette.Light;
     }
     /// <summary>In contrast mode every token is the user's window, button, text, gray, or highlight color.</summary>
-    private static Palette P => HighContrast ? Palette.System : _palette;
+    private static Palette Current => HighContrast ? Palette.System : _palette;
     /// <summary>
-    /// P is read on every access, so toggling high contrast takes effect on the next read; brushes
+    /// Current is read on every access, so toggling high contrast takes effect on the next read; brushes
     /// already assigned to controls keep their old color until the window is re-themed.
     /// </summary>
-    public static Brush Accent => P.Get("Primary");
-    public static Brush OnAccent => P.Get("OnPrimary");
-    public static Brush Coral => P.Get("Accent");
-    public static Brush OnCoral => P.Get("OnAccent");
-    public static Brush Background => P.Get("Bg");
-    public static Brush Surface => P.Get("Surface");
-    public static Brush Surface2 => P.Get("Surface2");
-    public static Brush Field => P.Get("Field");
-    public static Brush Divider => P.Get("Border");
-    public static Brush BorderStrong => P.Get("BorderStrong");
-    public static Brush Text => P.Get("Text");
-    public static Brush Muted => P.Get("Muted");
-    public static Brush Good => P.Get("Good");
-    public static Brush Warning => P.Get("Warning");
-    public static Brush Bad => P.Get("Bad");
-    public static Brush Tint => P.Get("Tint");
-    public static Brush Hover => P.Get("Hover");
+    public static Brush Accent => Current.Get("Primary");
+    public static Brush OnAccent => Current.Get("OnPrimary");
+    public static Brush Coral => Current.Get("Accent");
+    public static Brush OnCoral => Current.Get("OnAccent");
+    public static Brush Background => Current.Get("Bg");
+    public static Brush Surface => Current.Get("Surface");
+    public static Brush Surface2 => Current.Get("Surface2");
+    public static Brush Field => Current.Get("Field");
+    public static Brush Divider => Current.Get("Border");
+    public static Brush BorderStrong => Current.Get("BorderStrong");
+    public static Brush Text => Current.Get("Text");
+    public static Brush Muted => Current.Get("Muted");
+    public static Brush Good => Current.Get("Good");
+    public static Brush Warning => Current.Get("Warning");
+    public static Brush Bad => Current.Get("Bad");
+    public static Brush Tint => Current.Get("Tint");
+    public static Brush Hover => Current.Get("Hover");
 
     /// <summary>White page. Contrast mode supplies the user's window color.</summary>
     public static Brush Paper => HighContrast ? SystemColors.WindowBrush : Frozen(Colors.White);
 
     /// <summary>Themed brush for a palette name; callers should not load theme resources themselves.</summary>
-    public static Brush Brush(string key) => P.Get(key);
+    public static Brush Brush(string key) => Current.Get(key);
 
     /// <summary>Status brush for a tone. Every surface asks here, so the palettes cannot disagree.</summary>
-    public static Brush StatusBrush(StatusTone tone) => P.Get(ThemePalette.KeyOf(tone));
+    public static Brush StatusBrush(StatusTone tone) => Current.Get(ThemePalette.KeyOf(tone));
 
     /// <summary>Symbol colors for the current background: on-dark only in dark mode without high contrast.</summary>
     public static IconTone IconTone => Mode == ThemeMode.Dark && !HighContrast
@@ -473,8 +473,8 @@ public static class Theme
         // Example: a status color blended at 16% over the background gives a pale tint of that
         // status; in contrast mode the plain background is used and a 1 px border in the status
         // color is drawn instead.
-        var fill = color is SolidColorBrush pinned and not null && !HighContrast && Background is SolidColorBrush surface
-            ? Frozen(Mix(pinned.Color, surface.Color, 0.16))
+        var fill = color is SolidColorBrush solid && !HighContrast && Background is SolidColorBrush surface
+            ? Frozen(Mix(solid.Color, surface.Color, 0.16))
             : Background;
         var panel = new StackPanel { Orientation = Orientation.Horizontal };
         if (dot)
