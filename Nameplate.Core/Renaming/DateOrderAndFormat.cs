@@ -8,11 +8,9 @@ public enum DateOrder
 }
 
 /// <summary>How a date, with or without its time, is written.</summary>
+/// <remarks>Whether a time is included depends on the format.</remarks>
 public enum DateFormat
 {
-    /// <summary>
-    /// Whether a time is included depends on the format.
-    /// </summary>
     IsoDate,
     IsoDateTime,
     Compact,

@@ -21,11 +21,11 @@ public enum ProblemKind
     BadStep
 }
 
+/// <summary>
+/// How a row gets its new name: from the steps, typed by hand, or left as it is.
+/// </summary>
 public enum RowNaming
 {
-    /// <summary>
-    /// How a row gets its new name: from the steps, typed by hand, or left as it is.
-    /// </summary>
     FollowRules,
     OwnName,
     KeepName

@@ -3,9 +3,6 @@ namespace Nameplate.Core.Renaming;
 /// <summary>Which part of the name a removal applies to.</summary>
 public enum RemoveWhere
 {
-    /// <summary>
-    /// The part of the name a removal looks at.
-    /// </summary>
     Everywhere,
     Start,
     End
