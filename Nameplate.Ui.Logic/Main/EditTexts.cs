@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Nameplate.Core.Renaming;
 
 namespace Nameplate.Ui.Logic.Main;
 
@@ -9,7 +10,7 @@ public sealed class NamingChoice
     /// <param name="naming">The naming it picks.</param>
     /// <param name="title">Its title.</param>
     /// <param name="description">Its one-line description.</param>
-    internal NamingChoice(Core.Renaming.RowNaming naming, string title, string description)
+    internal NamingChoice(RowNaming naming, string title, string description)
     {
         // The choice only carries its words; which naming a row actually has is kept on the row,
         // not here.
@@ -19,7 +20,7 @@ public sealed class NamingChoice
     }
 
     /// <summary>The naming it picks.</summary>
-    public Core.Renaming.RowNaming Naming { get; }
+    public RowNaming Naming { get; }
 
     /// <summary>Its title.</summary>
     public string Title { get; }
@@ -89,19 +90,19 @@ public static class EditTexts
     /// <summary>The little label a row shows for its naming.</summary>
     /// <param name="naming">How the row is named.</param>
     /// <returns>The label, or the empty string when the row follows the rules.</returns>
-    public static string Chip(Core.Renaming.RowNaming naming) => naming switch
+    public static string Chip(RowNaming naming) => naming switch
     {
-        Core.Renaming.RowNaming.OwnName => OwnNameChip,
-        Core.Renaming.RowNaming.KeepName => KeepNameChip,
+        RowNaming.OwnName => OwnNameChip,
+        RowNaming.KeepName => KeepNameChip,
         _ => string.Empty,
     };
 
     /// <summary>The menu's choices, in the order they are shown.</summary>
     public static IReadOnlyList<NamingChoice> Choices { get; } = new[]
     {
-        new NamingChoice(Core.Renaming.RowNaming.FollowRules, "Follow the rules", "The name comes from the rules on the left."),
-        new NamingChoice(Core.Renaming.RowNaming.OwnName, "Type its own name", "Only this file. Press F2 on the row to do the same."),
-        new NamingChoice(Core.Renaming.RowNaming.KeepName, "Keep its current name", "This file is not renamed."),
+        new NamingChoice(RowNaming.FollowRules, "Follow the rules", "The name comes from the rules on the left."),
+        new NamingChoice(RowNaming.OwnName, "Type its own name", "Only this file. Press F2 on the row to do the same."),
+        new NamingChoice(RowNaming.KeepName, "Keep its current name", "This file is not renamed."),
     };
 }
 
@@ -122,7 +123,7 @@ public sealed class EditOffer
     /// <param name="problem">Why the change cannot be used, or <see langword="null"/>.</param>
     /// <param name="useForAllText">Its button, already spelt out.</param>
     /// <param name="reproducesTyped">Whether the rules spell out the name itself.</param>
-    internal EditOffer(bool similar, IReadOnlyList<Core.Renaming.Step> rules, IReadOnlyList<string> ruleLines,
+    internal EditOffer(bool similar, IReadOnlyList<Step> rules, IReadOnlyList<string> ruleLines,
         string exampleOld, string exampleNew, string exampleStays,
         string countText, string? problem, string useForAllText, bool reproducesTyped)
     {
@@ -147,7 +148,7 @@ public sealed class EditOffer
     public bool Similar { get; }
 
     /// <summary>The rules the change was written as.</summary>
-    public IReadOnlyList<Core.Renaming.Step> Rules { get; }
+    public IReadOnlyList<Step> Rules { get; }
 
     /// <summary>Those rules, one line each.</summary>
     public IReadOnlyList<string> RuleLines { get; }
